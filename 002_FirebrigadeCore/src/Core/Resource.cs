@@ -1,0 +1,6 @@
+namespace Firebrigade.Core
+{
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource
+    {
+    }
+}

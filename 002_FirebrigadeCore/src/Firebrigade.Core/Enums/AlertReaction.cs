@@ -1,0 +1,8 @@
+namespace Firebrigade.Core.Enums;
+
+public enum AlertReaction
+{
+    None,
+    Positive,
+    Negative,
+}

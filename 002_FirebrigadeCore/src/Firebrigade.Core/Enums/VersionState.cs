@@ -1,0 +1,6 @@
+namespace Firebrigade.Core.Enums;
+
+public enum VersionState
+{
+    Unknown, Actual, Old
+}

@@ -1,0 +1,7 @@
+namespace Firebrigade.Core.Implementations
+{
+	public abstract class BaseStore(SQLiteHelper sql)
+	{
+		protected readonly SQLiteHelper _dbHelper = sql;
+	}
+}

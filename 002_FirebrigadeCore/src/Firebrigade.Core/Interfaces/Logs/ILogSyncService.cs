@@ -1,0 +1,6 @@
+namespace Firebrigade.Core.Interfaces;
+
+public interface ILogSyncService
+{
+    Task DispatchLogsAsync(CancellationToken cancellationToken, TimeSpan? maxDuration = null);
+}

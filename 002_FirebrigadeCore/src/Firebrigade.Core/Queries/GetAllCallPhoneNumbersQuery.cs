@@ -1,0 +1,8 @@
+namespace Firebrigade.Core.Queries;
+
+public class GetAllCallPhoneNumbersQuery
+{
+    public GetAllCallPhoneNumbersQuery()
+    {
+    }
+}

@@ -1,0 +1,73 @@
+namespace FirebrigadeSMS.App.Android.ViewPagerExtensions;
+
+public class FadeTimer
+{
+    private int _mFadeOutTime = 500;
+    private int _mFadingDuration = 200;
+    private int _mAlpha = 255;
+    private int _elapsed = 0;
+    private CancellationTokenSource? _cts;
+
+    public event Action<int>? AlphaChanged;
+
+    public void Start()
+    {
+        _cts?.Cancel();
+        _cts = new CancellationTokenSource();
+        _elapsed = 0;
+
+        _ = Task.Run(async () =>
+        {
+            try
+            {
+                while (!_cts.Token.IsCancellationRequested)
+                {
+                    await Task.Delay(1, _cts.Token);
+                    _elapsed++;
+
+                    if (_elapsed >= _mFadeOutTime && _elapsed < _mFadeOutTime + _mFadingDuration)
+                    {
+                        var x = _mFadeOutTime;
+                        var y = _mFadeOutTime + _mFadingDuration;
+                        var x2 = _elapsed;
+                        var y2 = 255;
+                        var y1 = 0;
+                        var alpha = y2 + ((x2 - x) * y1 - (x2 - x) * y2) / (y - x);
+                        SetAlpha(alpha);
+                    }
+                    else if (_elapsed >= _mFadeOutTime + _mFadingDuration)
+                    {
+                        SetAlpha(0);
+                        break;
+                    }
+                }
+            }
+            catch (TaskCanceledException)
+            {
+                // Expected
+            }
+        });
+    }
+
+    public void Stop()
+    {
+        _cts?.Cancel();
+        SetAlpha(0);
+    }
+
+    public void Reset()
+    {
+        _elapsed = 0;
+    }
+
+    private void SetAlpha(int alpha)
+    {
+        _mAlpha = alpha;
+        AlphaChanged?.Invoke(alpha);
+    }
+
+    public int GetAlpha()
+    {
+        return _mAlpha;
+    }
+}

@@ -1,0 +1,11 @@
+namespace FirebrigadeSMS.Enums;
+
+public enum ApplicationScreens
+{
+    MainApp,
+    PhoneList,
+    AppSettings,
+    EditContsctForm,
+    IncidentCategoryList,
+    EditIncidentCategory
+}

@@ -1,0 +1,8 @@
+namespace FirebrigadeSMS.App.Android.Enums;
+
+public enum Direction
+{
+    None,
+    Left,
+    Right
+}

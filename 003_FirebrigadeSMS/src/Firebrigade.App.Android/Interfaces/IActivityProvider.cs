@@ -1,0 +1,8 @@
+using Android.App;
+
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IActivityProvider
+{
+    Activity? GetCurrentActivity();
+}

@@ -1,0 +1,6 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IAppVersionControlManager
+{
+    Task AppVersionCheckAsync();
+}

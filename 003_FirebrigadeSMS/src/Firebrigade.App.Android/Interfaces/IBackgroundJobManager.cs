@@ -1,0 +1,10 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IBackgroundJobManager
+{
+    void StartLogDispatch();
+    void StopLogDispatch();
+    void StartVersionCheck();
+    void StopVersionCheck();
+    void RestartAll();
+}

@@ -1,0 +1,7 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IFlashlightManager
+{
+    void StartFlashing();
+    void StopFlashing();
+}

@@ -1,0 +1,6 @@
+namespace FirebrigadeSMS.App.Android.Interfaces;
+
+public interface ITabClickListener
+{
+    void OnClick(int position);
+}

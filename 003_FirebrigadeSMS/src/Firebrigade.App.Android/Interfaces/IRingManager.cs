@@ -1,0 +1,7 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IRingManager
+{
+    void StartRinging();
+    void StopRinging();
+}

@@ -1,0 +1,10 @@
+using FirebrigadeSMS.Models;
+
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IRuntimeMetricsProvider
+{
+    AppResourceStats GetAppResourceStats();
+
+    string GetBatteryUsage();
+}

@@ -1,0 +1,9 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface ISettingsSectionController
+{
+    void Init();
+    void InitUIElements();
+    void LoadDataForSection();
+    void RegisterListeners();
+}

@@ -1,0 +1,6 @@
+namespace FirebrigadeSMS.App.Android.Interfaces;
+
+public interface ISwipeyTab
+{
+    void SetHighlightPercentage(int percent);
+}

@@ -1,0 +1,8 @@
+namespace FirebrigadeSMS.Interfaces;
+
+public interface IVibrationManager
+{
+    void StartVibrating();
+
+    void StopVibrating();
+}
