@@ -5,4 +5,7 @@ public enum AlertReaction
     None,
     Positive,
     Negative,
+    Unknown = None,
+    ResponsePositive = Positive,
+    ResponseNegative = Negative,
 }

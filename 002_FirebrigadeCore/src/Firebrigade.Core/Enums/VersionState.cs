@@ -2,5 +2,6 @@ namespace Firebrigade.Core.Enums;
 
 public enum VersionState
 {
-    Unknown, Actual, Old
+    Unknown, Actual, Old,
+    Current = Actual, MayaBeOld = Old
 }

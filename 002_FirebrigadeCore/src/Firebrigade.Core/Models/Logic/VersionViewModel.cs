@@ -1,0 +1,6 @@
+namespace Firebrigade.Core.Models.Logic;
+
+public class VersionViewModel
+{
+    public string? lastVersionCode { get; set; }
+}
