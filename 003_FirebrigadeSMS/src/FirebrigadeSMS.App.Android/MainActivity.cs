@@ -17,7 +17,6 @@ using Firebase.Crashlytics;
 using Firebrigade.Core.Extensions;
 using Firebrigade.Core.Helpers;
 using FirebrigadeSMS.App.Android.Fragments;
-using FirebrigadeSMS.App.Android.Helpers;
 using FirebrigadeSMS.Enums;
 using FirebrigadeSMS.Helpers;
 using FirebrigadeSMS.Interfaces;
@@ -207,13 +206,13 @@ public class MainActivity
 
             btnSupportWithCoffee.Click += async (_, _) =>
             {
-                analytics.PublishInfo(text: "Go to the web - donate app.");
+                analytics.PublishInfo(message: "Go to the web - donate app.");
                 await Browser.OpenAsync("https://donations.example/", BrowserLaunchMode.SystemPreferred);
             };
             
             // First, we must show main app screen (to have the news)
             ShowScreen(ApplicationScreens.MainApp);
-            analytics.PublishInfo(text: "Correct app start - open main screen.");
+            analytics.PublishInfo(message: "Correct app start - open main screen.");
 
             runtimeMetricsProvider.GetAppResourceStats();
 
@@ -231,7 +230,7 @@ public class MainActivity
         {
             _startupTimer.Stop();
 
-            analytics?.PublishInfo(text: $"Diagnostic - OnCreate main activity: {_startupTimer.ElapsedMilliseconds} ms");
+            analytics?.PublishInfo(message: $"Diagnostic - OnCreate main activity: {_startupTimer.ElapsedMilliseconds} ms");
         }
     }
 
@@ -257,7 +256,7 @@ public class MainActivity
         {
             _startupTimer.Stop();
 
-            analytics?.PublishInfo(text: $"Diagnostic - OnStart main activity: {_startupTimer.ElapsedMilliseconds} ms");
+            analytics?.PublishInfo(message: $"Diagnostic - OnStart main activity: {_startupTimer.ElapsedMilliseconds} ms");
         }
     }
 
@@ -325,7 +324,7 @@ public class MainActivity
         {
             _startupTimer.Stop();
 
-            analytics?.PublishInfo(text: $"Diagnostic - OnResume main activity: {_startupTimer.ElapsedMilliseconds} ms");
+            analytics?.PublishInfo(message: $"Diagnostic - OnResume main activity: {_startupTimer.ElapsedMilliseconds} ms");
         }
     }
 
@@ -391,15 +390,15 @@ public class MainActivity
         switch (menuItem.ItemId)
         {
             case Resource.Id.nav_incident_categories:
-                analytics.PublishInfo(text: "Go to incident categories");
+                analytics.PublishInfo(message: "Go to incident categories");
                 ShowScreen(ApplicationScreens.IncidentCategoryList);
                 break;
             case Resource.Id.nav_send_email_dev:
-                analytics.PublishInfo(text: "Use send email for developers.");
+                analytics.PublishInfo(message: "Use send email for developers.");
                 AppShortcuts.SendReport(this, "developers@support-mail.example", Resource.String.title_email_report, Resource.String.email_report_message);
                 break;
             case Resource.Id.nav_test_info:
-                analytics.PublishInfo(text: "Open app testing info page.");
+                analytics.PublishInfo(message: "Open app testing info page.");
                 
                 try
                 {
@@ -424,11 +423,11 @@ public class MainActivity
 
                 break;
             case Resource.Id.nav_terms_of_use:
-                analytics.PublishInfo(text: "Open terms of use.");
+                analytics.PublishInfo(message: "Open terms of use.");
                 StartActivity(new Intent(this, typeof(TermsOfUseActivity)));
                 break;
             case Resource.Id.nav_exit:
-                analytics.PublishInfo(text: "Use exit app.");
+                analytics.PublishInfo(message: "Use exit app.");
                 Finish();
                 break;
         }
@@ -531,7 +530,7 @@ public class MainActivity
 
             if (infoDataMissing)
             {
-                analytics.PublishInfo(text: $"Show add base tester info dialog. " +
+                analytics.PublishInfo(message: $"Show add base tester info dialog. " +
                     $"Current unit name: {(unitNameIsMissing ? "Undefined" : clntUnitName)} " +
                     $"Current user email: {(userEmailIsMissing ? "Undefined" : clntEmailName)}");
 
@@ -549,7 +548,7 @@ public class MainActivity
         }
         catch (Exception ex)
         {
-            analytics.TrackException(ex, text: "Failed to run ShowUnitInfoPickerIfNeeded.");
+            analytics.TrackException(ex, message: "Failed to run ShowUnitInfoPickerIfNeeded.");
             return false;
         }
     }
@@ -576,8 +575,8 @@ public class MainActivity
 
         incidentCategoryService.ImportDefaultIncidentCategoriesWithModal(
             this,
-            import: true,
-            onComplete: () =>
+            firstAppRunCheck: true,
+            onCompleted: () =>
             {
                 _firstRunOnboardingInProgress = false;
                 PermissionHelper.CheckAndRequestAlertPermissions(this);
@@ -602,22 +601,22 @@ public class MainActivity
             switch (screen)
             {
                 case ApplicationScreens.MainApp:
-                    analytics.PublishInfo(text: "Show main screen");
+                    analytics.PublishInfo(message: "Show main screen");
                     ShowMainFragment(new AlertRecordHistoryFragment());
                     ChangeTitle(Resource.String.home_screen_title);
                     break;
                 case ApplicationScreens.PhoneList:
-                    analytics.PublishInfo(text: "Show phone list screen");
+                    analytics.PublishInfo(message: "Show phone list screen");
                     ShowMainFragment(new PhoneListFragment());
                     ChangeTitle(Resource.String.phone_list_screen_title);
                     break;
                 case ApplicationScreens.AppSettings:
-                    analytics.PublishInfo(text: "Show settings screen");
+                    analytics.PublishInfo(message: "Show settings screen");
                     ShowMainFragment(new AppSettingsFragment());
                     ChangeTitle(Resource.String.settings_list_screen_title);
                     break;
                 case ApplicationScreens.IncidentCategoryList: //secondary screens
-                    analytics.PublishInfo(text: "Show inciden categories screen");
+                    analytics.PublishInfo(message: "Show inciden categories screen");
                     ShowSndScreen(screen);
                     ChangeTitle(Resource.String.incident_category_list_screen_title);
                     showMainScreens = false;
@@ -649,7 +648,7 @@ public class MainActivity
         switch (screen)
         {
             case ApplicationScreens.IncidentCategoryList:
-                analytics.PublishInfo(text: "Show inciden categories screen as secondary screen");
+                analytics.PublishInfo(message: "Show inciden categories screen as secondary screen");
                 ShowIncidentCategoriesFragment();
                 break;
         }

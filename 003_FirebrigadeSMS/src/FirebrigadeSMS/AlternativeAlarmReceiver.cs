@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using FirebrigadeSMS.ApkUpdater;
 using Firebrigade.Core.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using System.Runtime.Versioning;

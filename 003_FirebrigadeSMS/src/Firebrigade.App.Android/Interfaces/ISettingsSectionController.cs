@@ -1,4 +1,4 @@
-namespace FirebrigadeSMS.Interfaces;
+namespace FirebrigadeSMS.App.Android.Interfaces;
 
 public interface ISettingsSectionController
 {

@@ -110,7 +110,7 @@ public class SettingsSectionControllerAppUpdates : BaseSettingsSectionController
     private async Task GetAppVersionAndUpdateUi()
     {
         var availableVersion = await this._appVersionControlService.GetAvailableAppVersionAsync(this._context,
-                                                        timeoutSeconds: 10);
+                                                        timeout: 10);
 
         _activity.RunOnUiThread(() => CheckCurrentAppVersionAsync(availableVersion));
     }

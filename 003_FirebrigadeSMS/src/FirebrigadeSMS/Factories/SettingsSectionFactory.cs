@@ -3,7 +3,6 @@ using Android.Widget;
 using FirebrigadeSMS.App.Android.Controllers;
 
 using Firebrigade.Core.Extensions;
-using FirebrigadeSMS.App.Android.Resources;
 using System;
 using System.Runtime.Versioning;
 
@@ -37,15 +36,15 @@ public static class SettingsSectionFactory
         BaseSettingsSectionController? controller = null;
 
         return new ExpandableSettingsSectionController(
-            headerView: header,
-            contentStub: stub,
-            arrowLeft: arrowLeft,
-            arrowDown: arrowDown,
-            onContentInflated: (inflated) =>
+            header: header,
+            stub: stub,
+            ivArrowLeft: arrowLeft,
+            ivArrowDown: arrowDown,
+            onInflate: (inflated) =>
             {
                 controller = controllerFactory(inflated);
             },
-            controllerProvider: () => controller
+            getController: () => controller
         );
     }
 }

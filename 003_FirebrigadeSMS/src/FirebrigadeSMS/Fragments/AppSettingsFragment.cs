@@ -75,19 +75,19 @@ namespace FirebrigadeSMS.App.Android.Fragments
         
         private void InitIndividualSections(View fragmentView){
             if (_generalSettingsSection == null){
-                _generalSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_settings_section_general_settings, Resource.Id.img_general_settings_section_arrow, Resource.Id.relativeLayoutGeneralSettingsSection, (inflatedBody) => new SettingsSectionControllerGeneral(inflatedBody,this));
+                _generalSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_settings_section_general_settings, Resource.Id.img_general_settings_section_arrow, Resource.String.settings_section_general_title, (inflatedBody) => new SettingsSectionControllerGeneral(inflatedBody,this));
             	}
 
             if (_permissionsSettingsSection == null){
-                _permissionsSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_permissions_section_general_settings, Resource.Id.img_permissions_section_arrow, Resource.Id.relativeLayoutPermissionsSection, (inflatedBody) => new SettingsSectionControllerPermissions(inflatedBody,this));
+                _permissionsSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_permissions_section_general_settings, Resource.Id.img_permissions_section_arrow, Resource.String.settings_section_permissions_title, (inflatedBody) => new SettingsSectionControllerPermissions(inflatedBody,this));
             	}
             
             if (_appUpdatesSection == null){
-                _appUpdatesSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_app_updates_section_general_settings, Resource.Id.img_app_updates_section_arrow, Resource.Id.relativeLayoutAppUpdatesSection, (inflatedBody) => new SettingsSectionControllerAppUpdates(inflatedBody,this));
+                _appUpdatesSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_app_updates_section_general_settings, Resource.Id.img_app_updates_section_arrow, Resource.String.settings_section_app_updates_title, (inflatedBody) => new SettingsSectionControllerAppUpdates(inflatedBody,this));
             	}
 
             if (_alarmSoundSection == null) {
-                _alarmSoundSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alarm_sound_section_alarm_sound_settings, Resource.Id.img_alarm_sound_section_arrow, Resource.Id.relativeLayoutAlarmSoundSection, (inflatedBody) => {
+                _alarmSoundSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alarm_sound_section_alarm_sound_settings, Resource.Id.img_alarm_sound_section_arrow, Resource.String.settings_section_alarm_sound_title, (inflatedBody) => {
                     _settingsSectionControllerAlarmSound = new SettingsSectionControllerAlarmSound(inflatedBody, this);
                     if ( _pickAudioResultCallback != null && _pickAudioLauncher != null) {
                         _pickAudioResultCallback.SetController(_settingsSectionControllerAlarmSound);
@@ -98,27 +98,27 @@ namespace FirebrigadeSMS.App.Android.Fragments
             }
 
             if (_alertSettingsSection == null){
-                _alertSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alert_section_general_settings, Resource.Id.img_alert_section_arrow, Resource.Id.relativeLayoutAlertSection, (inflatedBody) => new SettingsSectionControllerAlertSettings(inflatedBody, this));
+                _alertSettingsSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alert_section_general_settings, Resource.Id.img_alert_section_arrow, Resource.String.settings_section_alert_title, (inflatedBody) => new SettingsSectionControllerAlertSettings(inflatedBody, this));
             }
 
             if (_generalAlertFilterSection == null){
-                _generalAlertFilterSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_General_alert_filter_section, Resource.Id.img_General_alert_filter_section_arrow, Resource.Id.relativeLayoutGeneralAlertFilterSection, (inflatedBody) => new SettingsSectionControllerGeneralAlertFilter(inflatedBody, this));
+                _generalAlertFilterSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_General_alert_filter_section, Resource.Id.img_General_alert_filter_section_arrow, Resource.String.settings_section_general_alert_filter_title, (inflatedBody) => new SettingsSectionControllerGeneralAlertFilter(inflatedBody, this));
             	}
             
             if (_sharedAlertFilterSection == null){
-                _sharedAlertFilterSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_other_unit_alert_filter_section, Resource.Id.img_other_unit_alert_filter_section_arrow, Resource.Id.relativeLayoutOtherAlertFilterSection, (inflatedBody) => new SettingsSectionControllerSharedAlertFilter(inflatedBody, this));
+                _sharedAlertFilterSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_other_unit_alert_filter_section, Resource.Id.img_other_unit_alert_filter_section_arrow, Resource.String.settings_section_other_unit_alert_filter_title, (inflatedBody) => new SettingsSectionControllerSharedAlertFilter(inflatedBody, this));
             	}
 
             if (_locationAlertSection == null){
-                _locationAlertSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_location_filter_section, Resource.Id.img_location_filter_section_arrow, Resource.Id.relativeLayoutLocationFilterSection, (inflatedBody) => new SettingsSectionControllerLocationAlert(inflatedBody, this));
+                _locationAlertSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_location_filter_section, Resource.Id.img_location_filter_section_arrow, Resource.String.settings_section_location_title, (inflatedBody) => new SettingsSectionControllerLocationAlert(inflatedBody, this));
             	}
             
             if (_quickAnswerSection == null){
-                _quickAnswerSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_quick_answer_section, Resource.Id.img_quick_answer_section_arrow, Resource.Id.relativeLayoutQuickAnswerSection, (inflatedBody) => new SettingsSectionControllerQuickAnswer(inflatedBody, this));
+                _quickAnswerSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_quick_answer_section, Resource.Id.img_quick_answer_section_arrow, Resource.String.settings_section_quick_answer_title, (inflatedBody) => new SettingsSectionControllerQuickAnswer(inflatedBody, this));
             	}
             
             if (_alertTestSection == null){
-                _alertTestSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alert_test_section_alert_test_settings, Resource.Id.img_alert_test_section_arrow, Resource.Id.relativeLayoutAlertTestSection, (inflatedBody) => new SettingsSectionControllerAlertTest(inflatedBody, this));
+                _alertTestSection = SettingsSectionFactory.InitSection(fragmentView, Resource.Id.b_alert_test_section_alert_test_settings, Resource.Id.img_alert_test_section_arrow, Resource.String.settings_section_alert_test_title, (inflatedBody) => new SettingsSectionControllerAlertTest(inflatedBody, this));
             	}
         }
 

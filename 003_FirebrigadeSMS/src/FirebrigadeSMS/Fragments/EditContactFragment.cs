@@ -114,7 +114,7 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
                     Resource.String.enable_accessibility_service_msg,
                     Resource.String.enable,
                     Resource.String.disable,
-                    positiveCommand: () => {
+                    onPositiveAction: () => {
                         var context = Guard.GetRequiredValueOfType<Context>(Context, "this.Context");
                         try {
                             FirebrigadeSMS.Helpers.PermissionHelper.RequestCallCheckerPermissionIfNeedIt(activity, context);
@@ -123,7 +123,7 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
                             DialogHelper.ShowToastMessage(context, Resource.String.could_not_open_accessibility_settings);
                         }
                     },
-                    negativeCommand: () => cbPhoneIsCallAlertNumber.Checked = false);
+                    onNegativeAction: () => cbPhoneIsCallAlertNumber.Checked = false);
             }
         };
 
@@ -299,7 +299,7 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
                 await messageBus.InvokeAsync(addCommand);
             }
 
-            activity.ShowScreen(Enums.ApplicationScreens.PhoneList, true);
+            activity.ShowScreen(FirebrigadeSMS.Enums.ApplicationScreens.PhoneList, true);
         }
         catch (Exception ex) {
             analytics.TrackException(ex);

@@ -241,7 +241,7 @@ public class EditIncidentCategoryFragment : Fragment
                 RequireContext(),
                 nameof(EditIncidentCategoryFragment),
                 phoneNumber: phoneNumber,
-                alertText: alertText);
+                alertMessage: alertText);
 
             bTestCategoryAlert.Enabled = true;
             DialogHelper.ShowToastMessage(_activity, Resource.String.message_saved, ToastLength.Short);

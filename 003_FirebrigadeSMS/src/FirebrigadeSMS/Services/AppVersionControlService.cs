@@ -2,7 +2,7 @@ using Android.Content.PM;
 using Firebrigade.Contracts.Attributes;
 using Firebrigade.Core.Helpers;
 using Firebrigade.Core.Interfaces;
-using FirebrigadeSMS.App.Android.Helpers;
+using FirebrigadeSMS.Helpers;
 using FirebrigadeSMS.Interfaces;
 using Newtonsoft.Json;
 using VersionViewModel = Firebrigade.Core.Models.Logic.VersionViewModel;

@@ -145,7 +145,7 @@ namespace FirebrigadeSMS.Services
                 {
                     _loaderService.ShowGlobalLoader(mainActivity);
                     preferences.SetValue("alert_filter_contains", "VYJEZD PRO");
-                    mainActivity.CheckPermissions(checkVersion: false);
+                    mainActivity.CheckPermissions(withPermissionRequest: false);
                 }
                 catch (Exception ex)
                 {
@@ -161,7 +161,7 @@ namespace FirebrigadeSMS.Services
             .SetNegativeButton(FirebrigadeSMS.App.Android.Resource.String.SettingsNoButton, (sender, args) =>
             {
                 CompleteFilterStep();
-                mainActivity.CheckPermissions(checkVersion: false);
+                mainActivity.CheckPermissions(withPermissionRequest: false);
                 onCompleted?.Invoke();
             })!;
 

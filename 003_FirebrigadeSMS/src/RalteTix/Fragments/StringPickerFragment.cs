@@ -4,7 +4,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using Firebrigade.Core.Extensions;
 using Firebrigade.Core.Helpers;
-using FirebrigadeSMS.Resources;
 using System.Runtime.Versioning;
 
 namespace FirebrigadeSMS.Fragments;

@@ -6,7 +6,6 @@ using AndroidX.Fragment.App;
 using Firebrigade.Core.Extensions;
 using Firebrigade.Core.Helpers;
 using FirebrigadeSMS.Helpers;
-using FirebrigadeSMS.Resources;
 using System.Runtime.Versioning;
 
 namespace FirebrigadeSMS.Fragments;

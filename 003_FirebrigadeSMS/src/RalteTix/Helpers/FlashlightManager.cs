@@ -99,7 +99,7 @@ public class FlashlightManager : IFlashlightManager
         }
         catch (Exception ex)
         {
-            _analytics.TrackException(ex, methodName: nameof(FlashAction));
+            _analytics.TrackException(ex, memberName: nameof(FlashAction));
             StopFlashing();
         }
     }

@@ -56,7 +56,7 @@ public class VibrationManager : IVibrationManager
         }
         catch (Exception ex)
         {
-            analytics.TrackException(ex, methodName: nameof(VibrateAction));
+            analytics.TrackException(ex, memberName: nameof(VibrateAction));
             StopVibrating();
         }
     }

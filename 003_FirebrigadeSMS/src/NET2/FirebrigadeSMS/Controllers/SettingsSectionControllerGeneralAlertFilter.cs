@@ -1,7 +1,6 @@
 using Android.Content;
 using static Firebrigade.Core.Helpers.Guard;
 using static Firebrigade.Core.Extensions.GuardExtensions;
-using FirebrigadeSMS.Extensions;
 using Android.Runtime;
 using AndroidX.Fragment.App;
 using FirebrigadeSMS.App.Android.Controllers;

@@ -2,7 +2,6 @@ using Android.Content;
 using AndroidX.Fragment.App;
 using FirebrigadeSMS.Adapters;
 using FirebrigadeSMS.App.Android.Controllers;
-using FirebrigadeSMS.Extensions;
 using FirebrigadeSMS.Helpers;
 using FirebrigadeSMS.ViewModels;
 using static Firebrigade.Core.Extensions.GuardExtensions;

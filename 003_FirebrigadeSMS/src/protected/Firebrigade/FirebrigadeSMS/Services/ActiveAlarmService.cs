@@ -7,13 +7,10 @@ using Android.Telecom;
 using Android.Telephony;
 using Android.Telephony.Data;
 using Firebrigade.Contracts.Attributes;
-using Firebrigade.Contracts.Enums;
 using Firebrigade.Core.Commands;
-using Firebrigade.Core.Configuration;
 using Firebrigade.Core.Helpers;
 using Firebrigade.Core.Interfaces;
 using Firebrigade.Core.Models;
-using Firebrigade.Core.Services.Messaging;
 using FirebrigadeSMS.Helpers;
 using FirebrigadeSMS.Interfaces;
 using FirebrigadeSMS.Models;
@@ -78,7 +75,7 @@ public class ActiveAlarmService : IActiveAlarmService
                 _analytics.PublishInfo("TryToOpenAlertActivity - Attempt", new { attempt, maxRetries = RetryCount, retryDelay = RetryDelay });
                 await TryToOpenAlertActivityAsync(ctx, alarmIniciator, phoneNumber, alertMessage);
             },
-            maxRetries: RetryCount,
+            maxAttempts: RetryCount,
             delayStrategy: RetryPolicy.LinearBackoff(TimeSpan.FromMilliseconds(RetryDelay)),
             onRetry: (ex, attempt) =>
             {
@@ -177,7 +174,7 @@ public class ActiveAlarmService : IActiveAlarmService
             if (isStationLocationDefined)
             {
                 var stopAlarmAtStation = _preferenceStore.GetValue<bool>("PrefsStopActiveAlarmAtStation", false);
-                var stationStopCondition = stopAlarmAtStation
+                Func<bool>? stationStopCondition = stopAlarmAtStation
                     ? () => TryStopActiveAlarm(alertId, "Device remained at the station for five seconds.")
                     : null;
 

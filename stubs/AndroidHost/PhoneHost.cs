@@ -1,0 +1,206 @@
+// The phone host: boots the app on the platform stand-in and runs the host's commands on the calling thread, which is the phone's main thread.
+using System.Globalization;
+using Android.App;
+using Android.Content;
+using AndroidStandIn;
+using AndroidStandIn.Servers;
+using Microsoft.Extensions.Hosting;
+
+namespace AndroidHost;
+
+public class PhoneHost : IDisposable
+{
+    readonly VersionServer _versions = new();
+    readonly LogCollector _logs = new();
+
+    public VersionServer Versions => _versions;
+    public LogCollector Logs => _logs;
+
+    public void Dispose()
+    {
+        End();
+        _versions.Stop();
+        _logs.Stop();
+    }
+
+    // The earlier boot's process ends: activities and services go, its generic host (Wolverine) stops.
+    static object? _ended;
+    static void End()
+    {
+        Phone.Reset();
+        if (FirebrigadeSMS.App.Android.App.ContainerScope is not { } scope || scope == _ended) return;
+        _ended = scope;
+        if (scope.ServiceProvider.GetService(typeof(IHost)) is IHost earlier)
+        {
+            earlier.StopAsync().Wait(TimeSpan.FromSeconds(5));
+            earlier.Dispose();
+        }
+    }
+
+    // A new phone process: nothing of an earlier boot in memory, the app's data cleared on reset. The start lasts while the app
+    // initializes behind its splash screen, then a second of the main clock (the main screen's delayed first dialog shows).
+    // Returns what the start printed.
+    public List<string> Start(bool reset, string locale = "cs-CZ")
+    {
+        Phone.UseMainThread();
+        End();
+        if (reset)
+        {
+            SQLite.SQLiteAsyncConnection.ResetPool();
+            Phone.ClearData();
+        }
+        Phone.LocaleTag = locale;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Phone.Culture;
+        return Produced(() =>
+        {
+            Phone.Boot(typeof(FirebrigadeSMS.App.Android.App).Assembly);
+            var started = System.Diagnostics.Stopwatch.StartNew();
+            while ((FirebrigadeSMS.App.Android.App.InitializationTask is { IsCompleted: false } || Phone.TopActivity is FirebrigadeSMS.App.Android.SplashActivity)
+                && started.Elapsed.TotalSeconds < 30)
+            {
+                RunDue();
+                Thread.Sleep(20);
+            }
+            Settle();
+            Wait(1);
+        });
+    }
+
+    // Echoes the command, runs it, lets the phone settle; returns the lines it printed after the echo.
+    public List<string> Run(string command)
+    {
+        Show($"> {command}");
+        return Produced(() => Execute(command.Trim()));
+    }
+
+    List<string> Produced(Action action)
+    {
+        int from;
+        lock (Phone.Transcript) from = Phone.Transcript.Count;
+        try { action(); }
+        catch (Exception e) { Error(e); }
+        Settle();
+        lock (Phone.Transcript) return Phone.Transcript.Skip(from).ToList();
+    }
+
+    static void Show(string line)
+    {
+        lock (Phone.Transcript) Phone.Transcript.Add(line);
+        Phone.Out.WriteLine(line);
+    }
+
+    static void Error(Exception e)
+    {
+        while (e is System.Reflection.TargetInvocationException or AggregateException && e.InnerException is { } inner) e = inner;
+        Phone.Print("error", $"{e.GetType().Name}: {e.Message}");
+    }
+
+    static int RunDue()
+    {
+        int ran = 0;
+        while (true)
+        {
+            try { return ran + Android.OS.Looper.MainLooper!.RunDue(); }
+            catch (Exception e) { Error(e); ran++; }
+        }
+    }
+
+    static int TranscriptCount { get { lock (Phone.Transcript) return Phone.Transcript.Count; } }
+
+    // Runs the main looper while work keeps arriving from background tasks: done after quietMs with nothing new, or after maxMs.
+    static void Settle(int quietMs = 300, int maxMs = 5000)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        long quietSince = 0;
+        int seen = TranscriptCount;
+        while (clock.ElapsedMilliseconds < maxMs)
+        {
+            if (RunDue() > 0 || TranscriptCount != seen) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
+            else if (clock.ElapsedMilliseconds - quietSince >= quietMs) return;
+            Thread.Sleep(20);
+        }
+    }
+
+    // Time passes on the main clock; after each due callback the background work it started gets a moment.
+    static void Wait(double seconds)
+    {
+        var looper = Android.OS.Looper.MainLooper!;
+        long target = looper.NowMillis + (long)(seconds * 1000);
+        while (looper.NowMillis < target)
+        {
+            long step = Math.Min(1000, target - looper.NowMillis);
+            int count = TranscriptCount, pending = looper.PendingCount;
+            try { looper.Advance(step); }
+            catch (Exception e) { Error(e); }
+            if (TranscriptCount != count || looper.PendingCount != pending) Settle(quietMs: 60);
+        }
+    }
+
+    void Execute(string command)
+    {
+        var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string Rest(int from) => string.Join(' ', words.Skip(from));
+        switch (words.FirstOrDefault())
+        {
+            case null: case "quit": break;
+            case "screen": Phone.DescribeScreen().ForEach(Show); break;
+            case "tap": Phone.Tap(words[1]); break;
+            case "type": Phone.Type(words[1], Rest(2)); break;
+            case "check": Phone.Check(words[1], words[2] == "on"); break;
+            case "row": Phone.Row(words[1], int.Parse(words[2]), words.ElementAtOrDefault(3)); break;
+            case "dialog" when int.TryParse(words[1], out var item): Phone.PressDialogItem(item); break;
+            case "dialog": Phone.PressDialogButton(words[1]); break;
+            case "menu": Phone.Menu(words[1]); break;
+            case "back": if (!Phone.CancelDialog()) Phone.Back(); break;
+            case "sms": Phone.ReceiveSms(words[1], Rest(2)); break;
+            case "notification":
+                var parts = Rest(2).Split(" | ", 2);
+                Phone.PostNotification(words[1], parts[0], parts.ElementAtOrDefault(1) ?? "");
+                break;
+            case "notification-removed": Phone.RemoveNotifications(words[1]); break;
+            case "call": Phone.IncomingCall(words[1]); break;
+            case "tap-notification": if (!Phone.TapNotification(int.Parse(words[1]))) throw new InvalidOperationException($"no notification {words[1]}"); break;
+            case "location": Phone.SetLocation(Number(words[1]), Number(words[2])); break;
+            case "pick":
+                if (words.Length == 3 && double.TryParse(words[1], CultureInfo.InvariantCulture, out var lat) && Phone.PickMapPoint(lat, Number(words[2]))) break;
+                if (!Phone.Pick(Rest(1))) throw new InvalidOperationException("nothing waits for a pick");
+                break;
+            case "wait": Wait(Number(words[1])); break;
+            case "notifications":
+                foreach (var (id, n) in Phone.Service<NotificationManager>().Active)
+                    Show($"notification {id}: {n.Extras!.GetString(Notification.ExtraTitle)} | {n.Extras.GetString(Notification.ExtraText)}".ReplaceLineEndings(" "));
+                break;
+            case "toasts": lock (Phone.Toasts) Phone.Toasts.ToList().ForEach(t => Show($"toast: {t}")); break;
+            case "sent": Phone.SentSms.ToList().ForEach(s => Show($"sms-sent {s.To}: {s.Text}")); break;
+            case "device":
+                foreach (var line in Phone.DeviceState()) Show($"device: {line}");
+                foreach (var alarm in Phone.Service<AlarmManager>().Scheduled)
+                    Show($"device: alarm in {(alarm.TriggerAtMillis - Android.OS.SystemClock.ElapsedRealtime()) / 1000}s {alarm.Operation.Intent.Action ?? alarm.Operation.Intent.Component?.ClassName}");
+                break;
+            case "prefs":
+                foreach (var (key, value) in new SharedPreferencesFile($"{Phone.PackageName}_preferences").All!.OrderBy(p => p.Key, StringComparer.Ordinal))
+                    Show($"{key} = {(value is bool b ? b ? "true" : "false" : Convert.ToString(value, CultureInfo.InvariantCulture))}");
+                break;
+            case "broadcast": Phone.SendBroadcast(new Intent(words[1])); break;
+            case "server": Server(words); break;
+            default: throw new ArgumentException($"unknown command: {words[0]}");
+        }
+    }
+
+    static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+
+    // `server version <code>|off`, `server logs on|off|refuse <n>`, `server logs` (what the collector received).
+    void Server(string[] words)
+    {
+        (LocalHttpServer server, string name) = words[1] == "version" ? ((LocalHttpServer)_versions, VersionServer.HostName) : (_logs, "logs.example");
+        switch (words.ElementAtOrDefault(2))
+        {
+            case "off": server.Stop(); Phone.Routes.TryRemove(name, out _); return;
+            case null when server == _logs: _logs.Lines.ToList().ForEach(l => Show($"log: {l}")); return;
+            case "refuse": _logs.RefuseNext = int.Parse(words[3]); return;
+            case { } code when server == _versions: _versions.LastVersionCode = code; break;
+        }
+        if (server.Port == 0 || !Phone.Routes.ContainsKey(name)) Phone.Routes[name] = $"127.0.0.1:{server.Start()}";
+        Phone.Print("server", $"{name} on {Phone.Routes[name]}");
+    }
+}
