@@ -46,8 +46,8 @@ public class PhoneHost : IDisposable
         End();
         if (reset)
         {
-            SQLite.SQLiteAsyncConnection.ResetPool();
             Phone.ClearData();
+            SQLite.SQLiteAsyncConnection.ResetPool();
         }
         Phone.LocaleTag = locale;
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Phone.Culture;
@@ -107,15 +107,25 @@ public class PhoneHost : IDisposable
 
     static int TranscriptCount { get { lock (Phone.Transcript) return Phone.Transcript.Count; } }
 
-    // Runs the main looper while work keeps arriving from background tasks: done after quietMs with nothing new, or after maxMs.
+    // Runs the main looper while work keeps arriving from background tasks or they keep the CPU busy (over a tenth of each 100 ms):
+    // done after quietMs with nothing new, or after maxMs.
     static void Settle(int quietMs = 300, int maxMs = 5000)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        long quietSince = 0;
+        var process = System.Diagnostics.Process.GetCurrentProcess();
+        var cpu = process.TotalProcessorTime;
+        long quietSince = 0, sampled = 0;
         int seen = TranscriptCount;
         while (clock.ElapsedMilliseconds < maxMs)
         {
-            if (RunDue() > 0 || TranscriptCount != seen) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
+            bool busy = false;
+            if (clock.ElapsedMilliseconds - sampled >= 100)
+            {
+                process.Refresh();
+                busy = (process.TotalProcessorTime - cpu).TotalMilliseconds * 10 > clock.ElapsedMilliseconds - sampled;
+                (cpu, sampled) = (process.TotalProcessorTime, clock.ElapsedMilliseconds);
+            }
+            if (RunDue() > 0 || TranscriptCount != seen || busy) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
             else if (clock.ElapsedMilliseconds - quietSince >= quietMs) return;
             Thread.Sleep(20);
         }
@@ -159,10 +169,12 @@ public class PhoneHost : IDisposable
                 break;
             case "notification-removed": Phone.RemoveNotifications(words[1]); break;
             case "call": Phone.IncomingCall(words[1]); break;
+            case "lock": (Phone.ScreenOn, Phone.Locked) = (false, true); break;
             case "tap-notification": if (!Phone.TapNotification(int.Parse(words[1]))) throw new InvalidOperationException($"no notification {words[1]}"); break;
             case "location": Phone.SetLocation(Number(words[1]), Number(words[2])); break;
             case "pick":
-                if (words.Length == 3 && double.TryParse(words[1], CultureInfo.InvariantCulture, out var lat) && Phone.PickMapPoint(lat, Number(words[2]))) break;
+                if (words.Length == 3 && double.TryParse(words[1], CultureInfo.InvariantCulture, out var lat) && double.TryParse(words[2], CultureInfo.InvariantCulture, out var lng)
+                    && Phone.PickMapPoint(lat, lng)) break;
                 if (!Phone.Pick(Rest(1))) throw new InvalidOperationException("nothing waits for a pick");
                 break;
             case "wait": Wait(Number(words[1])); break;
@@ -181,13 +193,24 @@ public class PhoneHost : IDisposable
                 foreach (var (key, value) in new SharedPreferencesFile($"{Phone.PackageName}_preferences").All!.OrderBy(p => p.Key, StringComparer.Ordinal))
                     Show($"{key} = {(value is bool b ? b ? "true" : "false" : Convert.ToString(value, CultureInfo.InvariantCulture))}");
                 break;
-            case "broadcast": Phone.SendBroadcast(new Intent(words[1])); break;
+            case "broadcast": Phone.SendBroadcast(Broadcast(Rest(1))); break;
             case "server": Server(words); break;
             default: throw new ArgumentException($"unknown command: {words[0]}");
         }
     }
 
     static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+
+    // `broadcast <action>|<receiver class> [--es <key> <text>] [--el <key> <number>]`: the extras as `adb shell am broadcast` takes them.
+    static Intent Broadcast(string text)
+    {
+        var parts = text.Split(" --");
+        var receiver = Phone.App!.GetTypes().FirstOrDefault(t => t.Name == parts[0] && typeof(BroadcastReceiver).IsAssignableFrom(t));
+        var intent = receiver is null ? new Intent(parts[0]) : new Intent(Application.Context, receiver);
+        foreach (var extra in parts.Skip(1).Select(p => p.Split(' ', 3)))
+            if (extra[0] == "el") intent.PutExtra(extra[1], long.Parse(extra[2])); else intent.PutExtra(extra[1], extra[2]);
+        return intent;
+    }
 
     // `server version <code>|off`, `server logs on|off|refuse <n>`, `server logs` (what the collector received).
     void Server(string[] words)

@@ -487,7 +487,7 @@ public class AlertActivity : Activity
         var lastIdText = tvLastAlertId?.Text;
         _ = Task.Run(async () =>
         {
-            if (!string.IsNullOrEmpty(lastIdText) && long.TryParse(lastIdText, out var oldId) && oldId > 0)
+            if (!string.IsNullOrEmpty(lastIdText) && long.TryParse(lastIdText, out var oldId) && oldId > 0 && oldId != newAlertId)
             {
                 var existing = await _messageBus.InvokeAsync<AlarmRecord?>(new GetAlarmByIdQuery(oldId));
                 if (existing != null && existing.Message.Contains("Alert call detected", StringComparison.InvariantCultureIgnoreCase))

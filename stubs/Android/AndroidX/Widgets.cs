@@ -36,8 +36,22 @@ namespace AndroidX.RecyclerView.Widget
             Bind(null);
         }
 
+        // Notifications mark rows; the next layout pass on the main looper binds them once, as Android's frame does.
+        readonly HashSet<int> _dirty = new();
+        bool _dirtyAll, _layoutPosted;
         internal void Bind(int? position)
         {
+            if (position is null) _dirtyAll = true; else _dirty.Add(position.Value);
+            if (_layoutPosted) return;
+            _layoutPosted = true;
+            AndroidStandIn.Phone.Post(Layout);
+        }
+
+        void Layout()
+        {
+            _layoutPosted = false;
+            var all = _dirtyAll; var dirty = _dirty.ToList();
+            _dirtyAll = false; _dirty.Clear();
             if (_adapter is null || _layout is null) return;
             int count = _adapter.ItemCount;
             while (_holders.Count > count) { RemoveView(_holders[^1].ItemView); _holders.RemoveAt(_holders.Count - 1); }
@@ -49,7 +63,7 @@ namespace AndroidX.RecyclerView.Widget
                     _holders.Add(_adapter.OnCreateViewHolder(this, 0));
                     AddView(_holders[i].ItemView);
                 }
-                if (!created && position is not null && position != i) continue;
+                if (!created && !all && !dirty.Contains(i)) continue;
                 _holders[i].AdapterPosition = i;
                 _adapter.OnBindViewHolder(_holders[i], i);
             }

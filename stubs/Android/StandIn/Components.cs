@@ -33,6 +33,7 @@ namespace AndroidStandIn
         public static readonly List<StatusBarNotification> OtherNotifications = new();
         public static readonly List<(string To, string Text)> SentSms = new();
         public static bool ScreenOn { get; set; } = true;
+        public static bool BrowserInstalled { get; set; } = true;
         public static bool Locked { get; set; }
         public static string? OwnNumber { get; set; }
         public static CultureInfo Culture => CultureInfo.GetCultureInfo(LocaleTag);
@@ -77,7 +78,12 @@ namespace AndroidStandIn
 
         // ---- activities: a back stack whose top is resumed ----
 
-        public static void StartActivity(Intent intent) => Post(() => Launch(intent));
+        // A web link with no browser on the phone: nothing resolves it, the caller gets ActivityNotFoundException at once.
+        public static void StartActivity(Intent intent)
+        {
+            if (!BrowserInstalled && intent.Action == Intent.ActionView && intent.Data?.Scheme is "http" or "https") throw new ActivityNotFoundException();
+            Post(() => Launch(intent));
+        }
 
         static void Launch(Intent intent)
         {
@@ -183,7 +189,15 @@ namespace AndroidStandIn
 
         // ---- permissions: the user allows what the manifest declares ----
 
-        public static bool IsGranted(string permission) { lock (GrantedPermissions) return GrantedPermissions.Contains(permission); }
+        public static bool IsGranted(string permission) { lock (GrantedPermissions) return GrantedPermissions.Contains(permission) || NormalPermissions.Contains(permission) && DeclaredPermissions.Contains(permission); }
+
+        // Android grants the declared normal-protection permissions at install time, without asking.
+        static readonly HashSet<string> NormalPermissions = new()
+        {
+            "android.permission.INTERNET", "android.permission.ACCESS_NETWORK_STATE", "android.permission.ACCESS_WIFI_STATE", "android.permission.VIBRATE",
+            "android.permission.WAKE_LOCK", "android.permission.DISABLE_KEYGUARD", "android.permission.RECEIVE_BOOT_COMPLETED", "android.permission.FLASHLIGHT",
+            "android.permission.FOREGROUND_SERVICE", "android.permission.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS", "android.permission.REQUEST_COMPANION_RUN_IN_BACKGROUND",
+        };
 
         internal static Permission[] Request(string[] permissions)
         {
@@ -243,7 +257,7 @@ namespace AndroidStandIn
         }
 
         // A stopped service is destroyed and its foreground notification goes away.
-        internal static void StopService(System.Type type)
+        public static void StopService(System.Type type)
         {
             if (!Services.Remove(type, out var service)) return;
             service.OnDestroy();

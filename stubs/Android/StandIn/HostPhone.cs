@@ -29,9 +29,11 @@ namespace AndroidStandIn
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        // An incoming call: the dialer's window shows the caller's number; the enabled accessibility services get its event.
+        // An incoming call: the dialer posts its call notification and its window shows the caller's number; the enabled
+        // accessibility services get the window's event. `notification-removed <dialer>` ends the call.
         public static void IncomingCall(string number)
         {
+            PostNotification(DialerPackage, "Příchozí hovor", number);
             var window = AccessibilityNodeInfo.Obtain();
             window.AddChild(new AccessibilityNodeInfo { Text = "Příchozí hovor" });
             window.AddChild(new AccessibilityNodeInfo { Text = number });

@@ -22,7 +22,7 @@ namespace AndroidStandIn
             lock (Transcript) Transcript.Clear();
             lock (Logcat) Logcat.Clear();
             OtherNotifications.Clear(); SentSms.Clear(); Routes.Clear();
-            (Location, Sound, OwnNumber, ScreenOn, Locked) = (null, null, null, true, false);
+            (Location, Sound, OwnNumber, ScreenOn, Locked, BrowserInstalled) = (null, null, null, true, false, true);
             (NetworkConnected, WifiConnected, BatteryLevel, BatteryCharging) = (true, true, 100, false);
             Android.OS.Looper.MainLooper!.Clear();
             Android.Gms.Location.FusedLocationProviderClient.Reset();

@@ -14,7 +14,7 @@ namespace AndroidStandIn
         // What the user sees: the current dialog's views, else the top activity's.
         static View? ScreenRoot => CurrentDialog is { } dialog ? dialog.ContentView : TopActivity?.ContentView;
 
-        // The host's `screen`: each visible view as `<id name> <class> "<text>" [checked] [disabled]`, list rows numbered from 1.
+        // The host's `screen`: each visible view as `<id name> <class> "<text>" [checked] [#AARRGGBB background] [disabled]`, list rows numbered from 1.
         public static List<string> DescribeScreen()
         {
             if (CurrentDialog is { } dialog)
@@ -51,6 +51,7 @@ namespace AndroidStandIn
                 if (!string.IsNullOrEmpty(text)) line += $" \"{OneLine(text)}\"";
                 else if (view is TextView { Hint: { Length: > 0 } hint }) line += $" (hint \"{OneLine(hint)}\")";
                 if (view is CompoundButton { Checked: true }) line += " [checked]";
+                if (view.Background is Android.Graphics.Drawables.ColorDrawable background) line += $" [#{background.Color.ToArgb():X8}]";
                 if (!view.Enabled) line += " [disabled]";
                 lines.Add(line);
                 depth++;

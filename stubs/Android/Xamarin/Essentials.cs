@@ -6,6 +6,7 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(string uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
         public static Task OpenAsync(string uri, BrowserLaunchMode launchMode)
         {
+            if (!AndroidStandIn.Phone.BrowserInstalled) throw new global::Android.Content.ActivityNotFoundException();
             AndroidStandIn.Phone.Print("browser", uri);
             return Task.CompletedTask;
         }

@@ -163,6 +163,7 @@ public class AlarmsListAdapter : BaseAdapter
         {
             statusBarColor.SetBackgroundColor(new Color(record.Color.Value));
         }
+        else statusBarColor.Background = null;
 
         content.Text = record.Message;
 

@@ -299,7 +299,7 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
                 await messageBus.InvokeAsync(addCommand);
             }
 
-            activity.ShowScreen(FirebrigadeSMS.Enums.ApplicationScreens.PhoneList, true);
+            activity.OnBackPressed();
         }
         catch (Exception ex) {
             analytics.TrackException(ex);

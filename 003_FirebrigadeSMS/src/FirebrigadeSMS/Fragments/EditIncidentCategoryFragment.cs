@@ -181,7 +181,7 @@ public class EditIncidentCategoryFragment : Fragment
 
             if (redirect)
             {
-                _activity.ShowIncidentCategoriesFragment();
+                _activity.OnBackPressed();
             }
         }
         catch (Exception ex)

@@ -51,7 +51,6 @@ public class LocationService(
     {
         StopPeriodicDistanceCheck();
         var check = _periodicCheck = new object();
-        notificationManager.ShowDistanceCheckNotification();
         analytics.PublishInfo("Periodic distance check started.", new { alertRecordId });
 
         var startedAt = SystemClock.ElapsedRealtime();
@@ -65,6 +64,7 @@ public class LocationService(
 
             try
             {
+                notificationManager.ShowDistanceCheckNotification();
                 var distance = (await GetCurrentLocationInfoAsync())?.CurrentDistanceNumber;
                 var now = SystemClock.ElapsedRealtime();
                 preferenceStore.SetValue("PrefsLastKnownDistanceFromBase", (float)(distance ?? AlarmHelper.UknownDeviceDistance));

@@ -39,7 +39,6 @@ public class FlashlightManager : IFlashlightManager
         if (!HasCameraPermission())
         {
             _analytics.PublishInfo("Camera permission is not granted for this device.");
-            return;
         }
 
         // Find back and front camera IDs

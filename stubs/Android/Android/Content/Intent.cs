@@ -60,7 +60,7 @@ namespace Android.Content
         public abstract void OnReceive(Context? context, Intent? intent);
     }
 
-    // Content on the phone: a picked file's name, size and bytes, and the contact picked by its number.
+    // Content on the phone: a picked file's name, size and bytes, and the picked contact's number and name.
     public partial class ContentResolver : Java.Lang.Object
     {
         public System.IO.Stream? OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(uri.Path!);
@@ -68,7 +68,14 @@ namespace Android.Content
         public Android.Database.ICursor? Query(Android.Net.Uri uri, string[]? projection, string? selection, string[]? selectionArgs, string? sortOrder)
         {
             if (uri.ToString().StartsWith("content://com.android.contacts/"))
-                return Row(projection!, c => c == Android.Provider.ContactsContract.CommonDataKinds.Phone.Number ? System.IO.Path.GetFileName(uri.Path) : null);
+            {
+                // The picked contact as the host typed it: the number, then the display name (the number when it has none, as Android shows).
+                var picked = System.IO.Path.GetFileName(uri.Path)!;
+                var at = picked.TakeWhile(ch => !char.IsLetter(ch)).Count();
+                var (number, name) = (picked[..at].Trim(), picked[at..]);
+                return Row(projection!, c => c == Android.Provider.ContactsContract.CommonDataKinds.Phone.Number ? number
+                    : c == Android.Provider.ContactsContract.Contacts.InterfaceConsts.DisplayName ? (name.Length > 0 ? name : number) : null);
+            }
             if (uri.Path is not { } path || !System.IO.File.Exists(path)) return null;
             var file = new System.IO.FileInfo(path);
             return Row(projection ?? new[] { "_display_name", "_size" }, c => c switch { "_display_name" => file.Name, "_size" => file.Length.ToString(), _ => null });

@@ -29,7 +29,7 @@ namespace Android.Gms.Maps
     {
         readonly GoogleMap _map;
         internal MapView(Android.Content.Context context, GoogleMap map) : base(context) { _map = map; }
-        internal override string? ScreenText => string.Join("; ", _map.Markers.Select(m => $"{m.Title} {m.Position.Latitude:0.#####},{m.Position.Longitude:0.#####}"));
+        internal override string? ScreenText => string.Join("; ", _map.Markers.Select(m => System.FormattableString.Invariant($"{m.Title} {m.Position.Latitude:0.#####},{m.Position.Longitude:0.#####}")));
     }
 
     public partial class GoogleMap : Java.Lang.Object

@@ -46,6 +46,7 @@ namespace Android.Views
                 if (A("hint") is { } h) text.Hint = Text(h);
             }
             if (view is Android.Widget.CompoundButton button && A("checked") == "true") button.Checked = true;
+            if (view is Android.Widget.ImageView image && A("src") is { } src) image.SetImageResource(ResourceId(src));
             if (view is ViewStub stub)
             {
                 stub.LayoutResource = ResourceId(A("layout")!);

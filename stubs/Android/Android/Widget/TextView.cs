@@ -86,6 +86,7 @@ namespace Android.Widget
         internal int ImageResource { get; private set; }
         internal Color? ColorFilter { get; private set; }
         public void SetImageResource(int resId) => ImageResource = resId;
+        internal override string? ScreenText => ImageResource == 0 ? null : AndroidStandIn.ViewResources.Name(ImageResource);
         public void SetColorFilter(Color color) => ColorFilter = color;
     }
 

@@ -1,0 +1,92 @@
+using System.Text.RegularExpressions;
+
+namespace Firebrigade.Tests.InHost;
+
+// Issue 13: the version check and the log shipping against the stand-in servers.
+public class ServerTests : HostTest
+{
+    void Onboarded()
+    {
+        Start();
+        Run("type et_unit_name JSDH", "type et_client_email a@b.cz", "tap b_ok", "dialog positive", "dialog positive");
+    }
+
+    [Fact]
+    public void NewerVersionShowsNotificationBarAndSettingsState()
+    {
+        Onboarded();
+        Run("server version 9.9.9");
+        var settings = Run("tap ll_tab_3", "screen");
+        Line(settings, "iv_version_state ImageView \"ic_noun_app_version\"");
+        Line(settings, "tv_app_version_old TextView");
+        Line(settings, "tv_app_version_current TextView \"Nainstalovaná verze: 1.0.0\"");
+        Line(settings, "tv_app_version_available TextView \"Dostupná verze: 9.9.9\"");
+        Line(Run("tap b_settings_download_new"), "browser: https://app-downloads.example/Aplication");
+
+        Line(Run("check cb_disable_periodic_app_version_check on", "prefs"), "PrefsDisablePeriodicAutoAppVersionCheck = true");
+        Line(Run("check cb_disable_periodic_app_version_check off"), "notification 73: Je dostupná nová verze aplikace");
+        Run("tap-notification 73");
+        Line(Run("tap ll_tab_1", "screen"), "tv_old_version_warning TextView");
+        Line(Run("tap tv_old_version_warning", "screen"), "toolbar Toolbar \"Nastavení\"");
+    }
+
+    [Fact]
+    public void UnreachableServerHidesTheVersionRowAndSameVersionShowsCurrent()
+    {
+        Onboarded();
+        var unreachable = Run("tap ll_tab_3", "check cb_disable_periodic_app_version_check on", "check cb_disable_periodic_app_version_check off", "tap-notification 72", "screen");
+        Line(unreachable, "cb_disable_periodic_app_version_check");
+        NoLine(unreachable, "tv_app_version_current");
+        NoLine(unreachable, "tv_old_version_warning");
+        NoLine(unreachable, "notification 73");
+        NoLine(unreachable, "error:");
+
+        Run("server version 1.0.0", "tap ll_tab_1");
+        var same = Run("tap ll_tab_3", "tap b_app_updates_section_general_settings/header_container", "check cb_disable_periodic_app_version_check on",
+            "check cb_disable_periodic_app_version_check off", "tap-notification 72", "screen");
+        Line(same, "iv_version_state ImageView \"ic_noun_app_new_version\"");
+        Line(same, "tv_app_version_ok TextView \"Máte nejnovější verzi.\"");
+        Line(same, "tv_app_version_current TextView \"Nainstalovaná verze: 1.0.0\"");
+        NoLine(same, "tv_app_version_available");
+        NoLine(same, "tv_old_version_warning");
+        NoLine(same, "notification 73");
+    }
+
+    // The send runs in the background until its result toast.
+    void SendLogs()
+    {
+        var done = Run("tap b_settings_send_logs").Any(l => l.StartsWith("toast: Logy odeslány."));
+        Assert.True(done || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith("toast: Logy odeslány.")), 10000));
+    }
+
+    // The count is read in the background and then shown.
+    int Unsynced()
+    {
+        Thread.Sleep(500);
+        return int.Parse(Line(Run("screen"), "tv_settings_unsyncedLogs").Split(' ')[^1].TrimEnd('"'));
+    }
+
+    [Fact]
+    public void LogsAreShippedOnceEachAndKeptWhileTheCollectorIsDownOrRefuses()
+    {
+        Onboarded();
+        Run("tap ll_tab_3", "tap b_settings_section_general_settings/header_container");
+        var before = Unsynced();
+        Assert.True(before > 0);
+        SendLogs();
+        Assert.True(Unsynced() >= before);
+
+        Run("server logs on", "server logs refuse 3");
+        SendLogs();
+        Assert.Equal(0, Unsynced());
+        Assert.Equal(3, Host.Logs.Refused);
+        var ids = Host.Logs.Lines.Select(l => int.Parse(Regex.Match(l, "\"Id\":(\\d+)").Groups[1].Value)).Order().ToList();
+        Assert.Equal(Enumerable.Range(1, ids.Count), ids);
+        Assert.True(ids.Count >= before);
+
+        Run("check cb_disable_auto_log_sending on");
+        var shipped = Host.Logs.Lines.Count();
+        Run("check cb_disable_auto_log_sending off");
+        Assert.True(SpinWait.SpinUntil(() => Host.Logs.Lines.Count() > shipped, 5000));
+    }
+}
