@@ -107,24 +107,16 @@ public class PhoneHost : IDisposable
 
     static int TranscriptCount { get { lock (Phone.Transcript) return Phone.Transcript.Count; } }
 
-    // Runs the main looper while work keeps arriving from background tasks or they keep the CPU busy (over a tenth of each 100 ms):
-    // done after quietMs with nothing new, or after maxMs.
+    // Runs the main looper while work keeps arriving from background tasks (or waits on the thread pool): done after quietMs
+    // with nothing new, or after maxMs.
     static void Settle(int quietMs = 300, int maxMs = 5000)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        var process = System.Diagnostics.Process.GetCurrentProcess();
-        var cpu = process.TotalProcessorTime;
-        long quietSince = 0, sampled = 0;
+        long quietSince = 0;
         int seen = TranscriptCount;
         while (clock.ElapsedMilliseconds < maxMs)
         {
-            bool busy = false;
-            if (clock.ElapsedMilliseconds - sampled >= 100)
-            {
-                process.Refresh();
-                busy = (process.TotalProcessorTime - cpu).TotalMilliseconds * 10 > clock.ElapsedMilliseconds - sampled;
-                (cpu, sampled) = (process.TotalProcessorTime, clock.ElapsedMilliseconds);
-            }
+            bool busy = ThreadPool.PendingWorkItemCount > 0;
             if (RunDue() > 0 || TranscriptCount != seen || busy) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
             else if (clock.ElapsedMilliseconds - quietSince >= quietMs) return;
             Thread.Sleep(20);

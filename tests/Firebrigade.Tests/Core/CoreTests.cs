@@ -25,11 +25,11 @@ public class CoreTests
 {
     static readonly string DbPath = $"{Phone.DataDir}/databases/firebrigade_dbx.db";
 
-    // A fresh install. Pooled connections still point at the old file, so they are closed first.
+    // A fresh install. Pooled connections still point at the old file, so they are closed once it is gone.
     static void FreshData()
     {
-        SQLiteAsyncConnection.ResetPool();
         Phone.ClearData();
+        SQLiteAsyncConnection.ResetPool();
     }
 
     static Task<AlarmRecord?> GetAlarm(IMessageBus bus, long id) => bus.InvokeAsync<AlarmRecord?>(new GetAlarmByIdQuery(id));

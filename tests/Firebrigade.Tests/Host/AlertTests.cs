@@ -15,19 +15,31 @@ public abstract class AlertHostTest : HostTest
     protected void SetUp(bool callBox = false)
     {
         Start();
-        Run("type et_unit_name JSDH", "type et_client_email a@b.cz", "tap b_ok", "dialog positive", "dialog positive", "tap tv_some_perm_not_granted",
-            "tap ll_tab_2", "tap b_add_contact", "type et_edit_contact_name Operacni stredisko", "type et_edit_contact_phone +420777123456");
+        Run("type et_unit_name JSDH", "type et_client_email a@b.cz");
+        Until("dialog: Kategorie", "tap b_ok");
+        Until("dialog: Filtr", "dialog positive");
+        Until("permission: android.permission.POST_NOTIFICATIONS", "dialog positive");
+        Until("activity: MainActivity", "tap tv_some_perm_not_granted");
+        Run("tap ll_tab_2", "tap b_add_contact", "type et_edit_contact_name Operacni stredisko", "type et_edit_contact_phone +420777123456");
         if (callBox) Run("check cb_phone_is_call_alert_number on", "dialog positive");
-        Run("tap b_edit_contact", "tap ll_tab_1");
+        Until("toast: Uloženo", "tap b_edit_contact");
+        Run("tap ll_tab_1");
     }
 
-    // Runs the command, then lets the phone settle until a line starting with the text shows (background work may take a while).
-    protected List<string> Until(string start, string command)
+    // Runs the command, then the poll commands (by default a moment's settling) until a line starting with the text shows:
+    // the app's background work may outlast the host's settling.
+    protected List<string> Until(string start, string command, params string[] poll)
     {
         var lines = Run(command);
-        for (int i = 0; i < 20 && !lines.Any(l => l.TrimStart().StartsWith(start)); i++) lines.AddRange(Run(""));
+        for (int i = 0; i < 20 && !lines.Any(l => l.TrimStart().StartsWith(start)); i++) lines.AddRange(Run(poll.Length > 0 ? poll : [""]));
         return lines;
     }
+
+    // An SMS arrives; its processing service ends when it is done.
+    protected List<string> Sms(string from, string text) => Until("notification 1003: cancelled", $"sms {from} {text}");
+
+    // Close on the alert screen stores the reaction time, then returns to the main screen.
+    protected List<string> Close() => Until("activity: MainActivity", "tap ib_close");
 }
 
 public class AlertTests : AlertHostTest
@@ -38,7 +50,8 @@ public class AlertTests : AlertHostTest
         SetUp();
         Run("tap ll_tab_3", "tap b_quick_answer_section/header_container", "type et_qa_phone +420601111222", "type et_qa_message_pos Jedu",
             "type et_qa_message_neg Nejedu", "check cb_answr_pos_send on", "check cb_answr_neg_send on", "tap ll_tab_1");
-        var alert = Run("sms 777123456 P-LES pozar lesa", "screen");
+        var alert = Sms("777123456", "P-LES pozar lesa");
+        alert.AddRange(Until("tv_alert_category_key", "screen", "screen"));
         foreach (var line in new[] { "device: vibration on", "device: torch on", "device: sound general_rotating_siren playing", "notification 1001: Poplach | P-LES pozar lesa",
             "activity: AlertActivity", "tv_content TextView \"P-LES pozar lesa\"", "tv_alert_category_key TextView \"P-\" [#FFFF7043]", "tv_alert_category_note TextView \"Požár\"", "tv_alert_since_alert" })
             Line(alert, line);
@@ -48,12 +61,14 @@ public class AlertTests : AlertHostTest
         Line(yes, "device: sound stopped");
         Line(yes, "b_answer_yes Button \"Jedu\" [disabled]");
         Line(yes, "b_answer_no Button \"Nejedu\" [disabled]");
-        Line(Run("tap ib_close"), "activity: MainActivity");
+        Close();
 
-        var no = Run("sms 00420777123456 P-NB pozar bytu", "tap b_answer_no");
+        Sms("00420777123456", "P-NB pozar bytu");
+        var no = Run("tap b_answer_no");
         Line(no, "sms-sent +420601111222: Nejedu");
         Line(no, "activity: MainActivity");
-        Line(Run("tap ll_tab_2", "tap ll_tab_1", "screen"), "tv_reaction_statistic TextView \"Jedu: 1, Nejedu: 1, bez reakce: 0\"");
+        const string Reactions = "tv_reaction_statistic TextView \"Jedu: 1, Nejedu: 1, bez reakce: 0\"";
+        Line(Until(Reactions, "screen", "tap ll_tab_2", "tap ll_tab_1", "screen"), Reactions);
     }
 
     [Fact]
@@ -61,7 +76,7 @@ public class AlertTests : AlertHostTest
     {
         SetUp();
         Run("tap ll_tab_3", "tap b_alert_section_general_settings/header_container", "tap b_settings_alarm_stop", "type np_number 1", "tap b_ok", "tap ll_tab_1");
-        Line(Run("sms +420777123456 P-LES pozar"), "activity: AlertActivity");
+        Line(Sms("+420777123456", "P-LES pozar"), "activity: AlertActivity");
         NoLine(Run("wait 55"), "device: vibration off");
         var stopped = Run("wait 10", "screen");
         Line(stopped, "device: vibration off");
@@ -69,30 +84,36 @@ public class AlertTests : AlertHostTest
         Line(stopped, "activity AlertActivity");
         Line(Run("wait 240"), "activity: MainActivity");
 
-        NoLine(Run("back", "sms +420777123456 P-LES druhy"), "activity: AlertActivity");
+        Run("back");
+        NoLine(Sms("+420777123456", "P-LES druhy"), "activity: AlertActivity");
         var tapped = Run("tap-notification 1001");
         Line(tapped, "device: vibration off");
         Line(tapped, "activity: AlertActivity");
 
-        Run("tap ib_close", "back", "lock");
-        Line(Run("sms +420777123456 P-LES treti"), "activity: AlertActivity");
+        Close();
+        Run("back", "lock");
+        Line(Sms("+420777123456", "P-LES treti"), "activity: AlertActivity");
     }
 
     [Fact]
     public void UnlistedOrRepeatedSmsRaiseNothingOddSendersDontCrashAndSilentModeKeepsTheAlarmQuiet()
     {
         SetUp();
-        NoLine(Run("sms +420600000000 P-LES pozar", "sms HZS P-LES pozar"), "notification 1001");
-        Line(Run("sms HZS VYJEZD PRO JSDH"), "activity: AlertActivity");
-        Run("tap ib_close");
-        NoLine(Run("sms +420777123456 VYJEZD PRO JSDH"), "notification 1001");
-        Line(Run("wait 61", "sms +420777123456 VYJEZD PRO JSDH"), "activity: AlertActivity");
-        Run("tap ib_close");
+        NoLine([.. Sms("+420600000000", "P-LES pozar"), .. Sms("HZS", "P-LES pozar")], "notification 1001");
+        Line(Sms("HZS", "VYJEZD PRO JSDH"), "activity: AlertActivity");
+        Close();
+        NoLine(Sms("+420777123456", "VYJEZD PRO JSDH"), "notification 1001");
+        Run("wait 61");
+        Line(Sms("+420777123456", "VYJEZD PRO JSDH"), "activity: AlertActivity");
+        Close();
         Phone.ReceiveSms("", "VYJEZD PRO bez cisla");
-        NoLine(Until("activity: AlertActivity", ""), "error:");
+        var noSender = Until("notification 1003: cancelled", "");
+        Line(noSender, "activity: AlertActivity");
+        NoLine(noSender, "error:");
+        Close();
 
-        Run("tap ib_close", "tap ll_tab_3", "tap b_alert_section_general_settings/header_container", "check cb_silent_mode_enabled on");
-        var silent = Run("sms +420777123456 P-LES tichy");
+        Run("tap ll_tab_3", "tap b_alert_section_general_settings/header_container", "check cb_silent_mode_enabled on");
+        var silent = Sms("+420777123456", "P-LES tichy");
         Line(silent, "activity: AlertActivity");
         NoLine(silent, "device: vibration on");
         NoLine(silent, "device: sound");
@@ -102,12 +123,16 @@ public class AlertTests : AlertHostTest
     public void TheFirstListedCategoryWhoseKeyTheTextHoldsWins()
     {
         SetUp();
-        var nb = Run("sms +420777123456 P-NB pozar bytu", "screen", "tap ib_close");
-        try { Line(nb, "tv_alert_category_key TextView \"P-\""); } catch { throw new Exception("DEBUG " + string.Join("\n", Phone.Transcript.Where(l => !l.Contains("torch")).TakeLast(150))); }
-        var water = Run("sms +420777123456 ZOZ-VODA tonouci", "screen", "tap ib_close");
+        Sms("+420777123456", "P-NB pozar bytu");
+        Line(Until("tv_alert_category_key", "screen", "screen"), "tv_alert_category_key TextView \"P-\"");
+        Close();
+        Sms("+420777123456", "ZOZ-VODA tonouci");
+        var water = Until("tv_alert_category_key", "screen", "screen");
         Line(water, "tv_alert_category_key TextView \"ZOZ-\"");
         Line(water, "tv_alert_category_note TextView \"Záchrana osob a zvířat\"");
-        NoLine(Run("sms +420777123456 VYJEZD PRO cviceni", "screen"), "tv_alert_category_key");
+        Close();
+        Sms("+420777123456", "VYJEZD PRO cviceni");
+        NoLine(Run("", "screen"), "tv_alert_category_key");
     }
 
     [Fact]
@@ -138,14 +163,13 @@ public class CallAlertTests : AlertHostTest
     {
         SetUp();
         NoLine(Run("notification com.whatsapp +420777123456 | P-LES pozar"), "notification 1001");
-        var alert = Run("notification com.google.android.apps.messaging +420777123456 | P-LES pozar", "sms +420777123456 P-LES pozar");
-        Line(alert, "activity: AlertActivity");
-        Assert.Single(alert, l => l.StartsWith("notification 1001: Poplach"));
+        Line(Until("activity: AlertActivity", "notification com.google.android.apps.messaging +420777123456 | P-LES pozar"), "notification 1001: Poplach | P-LES pozar");
+        NoLine(Sms("+420777123456", "P-LES pozar"), "notification 1001");
         Assert.Equal(["com.whatsapp"], Phone.OtherNotifications.Select(n => n.PackageName));
 
         Line(Run("notification com.google.android.dialer Hovor | +420777123456", "notification-removed com.google.android.dialer"), "device: vibration off");
-        var history = Run("tap ib_close", "screen");
-        Assert.Single(history, l => l.Contains("tv_content TextView \"P-LES pozar\""));
+        Close();
+        Assert.Single(Run("screen"), l => l.Contains("tv_content TextView \"P-LES pozar\""));
     }
 
     [Fact]
@@ -153,17 +177,19 @@ public class CallAlertTests : AlertHostTest
     {
         SetUp(callBox: true);
         Line(Until("activity: AlertActivity", "call +420777123456"), "notification 1001: Poplach | Alert call detected");
-        try { Line(Run("tap-notification 1001", "screen"), "tv_content TextView \"Alert call detected\""); } catch { Run("", "", ""); throw new Exception("DEBUG " + string.Join("\n", Phone.Transcript.Where(l => !l.Contains("torch")).TakeLast(40)) + "\n" + string.Join("\n", Run("screen"))); }
-        NoLine(Run("call +420777123456", "call +420600000000", ""), "notification 1001");
+        Line(Run("tap-notification 1001", "", "screen"), "tv_content TextView \"Alert call detected\"");
+        Run("call +420777123456", "call +420600000000");
 
-        Line(Run("sms +420777123456 P-LES pozar", "screen"), "tv_content TextView \"P-LES pozar\"");
+        Sms("+420777123456", "P-LES pozar");
+        Line(Run("screen"), "tv_content TextView \"P-LES pozar\"");
         Line(Run("notification-removed com.android.incallui"), "device: vibration off");
-        var history = Run("tap ib_close", "screen");
+        Close();
+        var history = Run("screen");
         Line(history, "tv_content TextView \"P-LES pozar\"");
         NoLine(history, "tv_content TextView \"Alert call detected\"");
 
         Prefs.SetValue("PrefsLastCallAlertTime", DateTimeOffset.UtcNow.AddSeconds(-61).UtcTicks);
-        try { Line(Until("notification 1001", "call +420777123456"), "notification 1001: Poplach | Alert call detected"); }
-        catch { throw new Exception("DEBUG " + Prefs.GetValue("PrefsLastCallAlertTime", 0L) + " now " + DateTimeOffset.UtcNow.UtcTicks + "\n" + string.Join("\n", Phone.Transcript.Where(l => !l.Contains("torch")).TakeLast(60))); }
+        Until("activity: AlertActivity", "call +420777123456");
+        Assert.Equal(2, Phone.Transcript.Count(l => l == "notification 1001: Poplach | Alert call detected"));
     }
 }

@@ -1,19 +1,11 @@
 namespace Firebrigade.Tests.InHost;
 
 // Issue 11: the general and shared alert filters let the right SMS through; the quick answers; the alert test SMS.
-public class FilterTests : HostTest
+public class FilterTests : SettingsHostTest
 {
-    void Onboarded()
-    {
-        Start();
-        Run("type et_unit_name JSDH", "type et_client_email a@b.cz", "tap b_ok", "dialog positive", "dialog positive");
-    }
-
-    List<string> Open(string section) => Run("tap ll_tab_3", $"tap {section}/header_container", "screen");
-
     bool Alerts(string from, string text)
     {
-        var alert = Run($"sms {from} {text}").Contains("activity: AlertActivity");
+        var alert = Sms(from, text).Contains("activity: AlertActivity");
         if (alert) Run("tap ib_close");
         return alert;
     }
@@ -61,9 +53,10 @@ public class FilterTests : HostTest
         Run("tap tv_some_perm_not_granted");
         Open("b_quick_answer_section");
         Run("type et_qa_phone +420603111222", "type et_qa_message_pos Jedu za 5 min", "type et_qa_message_neg Nejedu", "check cb_answr_pos_send on", "check cb_answr_neg_send on", "check cb_answr_neg_send off");
-        Run("sms +420777111222 VYJEZD PRO prvni");
+        Sms("+420777111222", "VYJEZD PRO prvni");
         Line(Run("tap b_answer_yes"), "sms-sent +420603111222: Jedu za 5 min");
-        Run("tap ib_close", "sms +420777111222 VYJEZD PRO druhy");
+        Run("tap ib_close");
+        Sms("+420777111222", "VYJEZD PRO druhy");
         NoLine(Run("tap b_answer_no"), "sms-sent");
 
         Start(reset: false);
@@ -72,7 +65,8 @@ public class FilterTests : HostTest
         Line(shown, "cb_answr_pos_send CheckBox \"Odeslat odpověď „Jedu“:\" [checked]");
         Line(shown, "et_qa_message_neg EditText \"Nejedu\"");
         Assert.Equal("cb_answr_neg_send CheckBox \"Odeslat odpověď „Nejedu“:\"", Line(shown, "cb_answr_neg_send").Trim());
-        Run("check cb_answr_neg_send on", "sms +420777111222 VYJEZD PRO treti");
+        Run("check cb_answr_neg_send on");
+        Sms("+420777111222", "VYJEZD PRO treti");
         Line(Run("tap b_answer_no"), "sms-sent +420603111222: Nejedu");
     }
 

@@ -1,21 +1,36 @@
 namespace Firebrigade.Tests.InHost;
 
-// Issue 10: the settings sections open and collapse; the alert settings and the alarm sound shape the next alert.
-public class SettingsTests : HostTest
+// The settings tests' steps: an onboarded app, a section opened on the settings tab, an SMS processed to its end.
+public abstract class SettingsHostTest : HostTest
 {
-    void Onboarded()
+    protected void Onboarded()
     {
         Start();
         Run("type et_unit_name JSDH", "type et_client_email a@b.cz", "tap b_ok", "dialog positive", "dialog positive", "server version 1.0.0");
     }
 
-    List<string> Open(string section) => Run("tap ll_tab_3", $"tap {section}/header_container");
+    protected List<string> Open(string section) => Run("tap ll_tab_3", $"tap {section}/header_container", "screen");
 
+    // The phone may be slow: the SMS's lines until its processing notification goes.
+    protected List<string> Sms(string from, string text)
+    {
+        var lines = Run($"sms {from} {text}");
+        for (int i = 0; i < 50 && !lines.Contains("notification 1003: cancelled"); i++) lines.AddRange(Run("wait 0"));
+        return lines;
+    }
+}
+
+// Issue 10: the settings sections open and collapse; the alert settings and the alarm sound shape the next alert.
+public class SettingsTests : SettingsHostTest
+{
     // The section's title, its arrow and the line after them (its body when open).
     static string[] Section(List<string> screen, string id) =>
         screen.SkipWhile(l => l.Trim() != id + " LinearLayout").Skip(2).Append("").Take(3).Select(l => l.Trim()).ToArray();
 
-    List<string> Alert(string text) => Run($"sms +420777111222 VYJEZD PRO {text}");
+    static string IconOf(List<string> screen, string permission) =>
+        screen[screen.FindIndex(l => l.Trim() == $"tv_permission_name TextView \"{permission}\"") - 1].Trim();
+
+    List<string> Alert(string text) => Sms("+420777111222", $"VYJEZD PRO {text}");
 
     [Fact]
     public void EachSectionOpensWithItsTitleAndCollapsesAndPermissionsOpenByThemselves()
@@ -49,12 +64,12 @@ public class SettingsTests : HostTest
         }
 
         var permissions = Run("screen");
-        var sms = permissions.FindIndex(l => l.Trim() == "tv_permission_name TextView \"Odesílání SMS\"");
-        Assert.Equal("iv_permission_icon ImageView \"validation\"", permissions[sms - 1].Trim());
-        var dnd = permissions.FindIndex(l => l.Trim() == "tv_permission_name TextView \"Režim Nerušit\"");
-        Line(Run($"row rv_permissions {permissions.Take(dnd).Count(l => l.Trim().StartsWith("row "))}"), "activity: android.settings.NOTIFICATION_POLICY_ACCESS_SETTINGS");
+        Assert.Equal("iv_permission_icon ImageView \"verified\"", IconOf(permissions, "Příjem SMS"));
+        Assert.Equal("iv_permission_icon ImageView \"validation\"", IconOf(permissions, "Režim Nerušit"));
+        var dnd = permissions.TakeWhile(l => l.Trim() != "tv_permission_name TextView \"Režim Nerušit\"").Count(l => l.Trim().StartsWith("row "));
+        Line(Run($"row rv_permissions {dnd}"), "activity: android.settings.NOTIFICATION_POLICY_ACCESS_SETTINGS");
         permissions = Run("tap b_permissions_section_general_settings/header_container", "tap b_permissions_section_general_settings/header_container", "screen");
-        Assert.Equal("iv_permission_icon ImageView \"verified\"", permissions[permissions.FindIndex(l => l.Trim() == "tv_permission_name TextView \"Režim Nerušit\"") - 1].Trim());
+        Assert.Equal("iv_permission_icon ImageView \"verified\"", IconOf(permissions, "Režim Nerušit"));
         NoLine(permissions, "error:");
     }
 
@@ -92,7 +107,7 @@ public class SettingsTests : HostTest
         Line(Alert("vlastni"), "device: volume music 6/15");
 
         Start(reset: false);
-        var shown = Open("b_alert_section_general_settings").Concat(Run("screen")).ToList();
+        var shown = Open("b_alert_section_general_settings");
         Line(shown, "b_settings_base_alarm_mode_volume Button \"80 %\"");
         Line(shown, "cb_settings_custom_alarm_mode CheckBox \"Vlastní režim poplachu v určeném čase\" [checked]");
         Line(shown, $"b_settings_custom_alarm_mode_from Button \"Od {from}\"");
@@ -113,7 +128,7 @@ public class SettingsTests : HostTest
         Line(Run("wait 120"), "activity: MainActivity");
 
         Start(reset: false);
-        var shown = Open("b_alert_section_general_settings").Concat(Run("screen")).ToList();
+        var shown = Open("b_alert_section_general_settings");
         Line(shown, "b_settings_alarm_stop Button \"1 min\"");
         Line(shown, "b_settings_alarm_auto_close Button \"3 min\"");
     }
