@@ -105,6 +105,13 @@ public class PhoneHost : IDisposable
         }
     }
 
+    static int BusyWorkers()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var available, out _);
+        return max - available;
+    }
+
     static int TranscriptCount { get { lock (Phone.Transcript) return Phone.Transcript.Count; } }
 
     // Runs the main looper while work keeps arriving from background tasks (or waits on the thread pool): done after quietMs
@@ -113,10 +120,10 @@ public class PhoneHost : IDisposable
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         long quietSince = 0;
-        int seen = TranscriptCount;
+        int seen = TranscriptCount, idleWorkers = BusyWorkers();
         while (clock.ElapsedMilliseconds < maxMs)
         {
-            bool busy = ThreadPool.PendingWorkItemCount > 0;
+            bool busy = ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > idleWorkers;
             if (RunDue() > 0 || TranscriptCount != seen || busy) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
             else if (clock.ElapsedMilliseconds - quietSince >= quietMs) return;
             Thread.Sleep(20);

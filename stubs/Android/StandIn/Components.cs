@@ -82,7 +82,7 @@ namespace AndroidStandIn
         public static void StartActivity(Intent intent)
         {
             if (!BrowserInstalled && intent.Action == Intent.ActionView && intent.Data?.Scheme is "http" or "https") throw new ActivityNotFoundException();
-            Post(() => Launch(intent));
+            Post(() => Launch(new Intent(intent))); // the activity gets its own copy, as Android parcels the intent
         }
 
         static void Launch(Intent intent)
