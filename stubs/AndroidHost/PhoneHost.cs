@@ -44,6 +44,7 @@ public class PhoneHost : IDisposable
     {
         Phone.UseMainThread();
         End();
+        Quiesce();
         if (reset)
         {
             Phone.ClearData();
@@ -102,6 +103,21 @@ public class PhoneHost : IDisposable
         {
             try { return ran + Android.OS.Looper.MainLooper!.RunDue(); }
             catch (Exception e) { Error(e); ran++; }
+        }
+    }
+
+    // The earlier boot's background work (its last log writes) runs out before its data goes: a phone kills that process.
+    static void Quiesce()
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        long quietSince = 0;
+        int least = BusyWorkers();
+        while (clock.ElapsedMilliseconds < 5000 && clock.ElapsedMilliseconds - quietSince < 300)
+        {
+            int busy = BusyWorkers();
+            if (ThreadPool.PendingWorkItemCount > 0 || busy > least) quietSince = clock.ElapsedMilliseconds;
+            least = Math.Min(least, busy);
+            Thread.Sleep(20);
         }
     }
 
