@@ -44,7 +44,6 @@ public class PhoneHost : IDisposable
     {
         Phone.UseMainThread();
         End();
-        Quiesce();
         if (reset)
         {
             Phone.ClearData();
@@ -106,28 +105,6 @@ public class PhoneHost : IDisposable
         }
     }
 
-    // The earlier boot's background work (its last log writes) runs out before its data goes: a phone kills that process.
-    static void Quiesce()
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        long quietSince = 0;
-        int least = BusyWorkers();
-        while (clock.ElapsedMilliseconds < 5000 && clock.ElapsedMilliseconds - quietSince < 300)
-        {
-            int busy = BusyWorkers();
-            if (ThreadPool.PendingWorkItemCount > 0 || busy > least) quietSince = clock.ElapsedMilliseconds;
-            least = Math.Min(least, busy);
-            Thread.Sleep(20);
-        }
-    }
-
-    static int BusyWorkers()
-    {
-        ThreadPool.GetMaxThreads(out var max, out _);
-        ThreadPool.GetAvailableThreads(out var available, out _);
-        return max - available;
-    }
-
     static int TranscriptCount { get { lock (Phone.Transcript) return Phone.Transcript.Count; } }
 
     // Runs the main looper while work keeps arriving from background tasks (or waits on the thread pool): done after quietMs
@@ -136,10 +113,10 @@ public class PhoneHost : IDisposable
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         long quietSince = 0;
-        int seen = TranscriptCount, idleWorkers = BusyWorkers();
+        int seen = TranscriptCount;
         while (clock.ElapsedMilliseconds < maxMs)
         {
-            bool busy = ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > idleWorkers;
+            bool busy = ThreadPool.PendingWorkItemCount > 0;
             if (RunDue() > 0 || TranscriptCount != seen || busy) { seen = TranscriptCount; quietSince = clock.ElapsedMilliseconds; }
             else if (clock.ElapsedMilliseconds - quietSince >= quietMs) return;
             Thread.Sleep(20);
