@@ -30,6 +30,14 @@ public class PhoneHost : IDisposable
         Phone.Reset();
         if (FirebrigadeSMS.App.Android.App.ContainerScope is not { } scope || scope == _ended) return;
         _ended = scope;
+        // Its log lines are written in the background, in order: once a last one is stored, its writes are done (a phone kills the process).
+        if (scope.ServiceProvider.GetService(typeof(Firebrigade.Core.Interfaces.IAnalytics)) is Firebrigade.Core.Interfaces.IAnalytics analytics
+            && scope.ServiceProvider.GetService(typeof(Firebrigade.Core.Interfaces.ILogsStore)) is Firebrigade.Core.Interfaces.ILogsStore logs)
+        {
+            var marker = Guid.NewGuid().ToString();
+            analytics.PublishInfo(marker);
+            for (var i = 0; i < 250 && !Task.Run(() => logs.GetUndispatchedLogsAsync(100000)).Result.Any(l => l.Message == marker); i++) Thread.Sleep(20);
+        }
         if (scope.ServiceProvider.GetService(typeof(IHost)) is IHost earlier)
         {
             earlier.StopAsync().Wait(TimeSpan.FromSeconds(5));
@@ -109,7 +117,7 @@ public class PhoneHost : IDisposable
 
     // Runs the main looper while work keeps arriving from background tasks (or waits on the thread pool): done after quietMs
     // with nothing new, or after maxMs.
-    static void Settle(int quietMs = 300, int maxMs = 5000)
+    static void Settle(int quietMs = 500, int maxMs = 8000)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         long quietSince = 0;

@@ -65,6 +65,7 @@ namespace Android.Database.Sqlite
         public static SQLiteDatabase Open(string path)
         {
             Check(raw.sqlite3_open_v2(path, out var db, raw.SQLITE_OPEN_READWRITE | raw.SQLITE_OPEN_CREATE, null), null);
+            raw.sqlite3_busy_timeout(db, 2500); // as Android's SQLiteConnection waits for a locked database
             return new SQLiteDatabase(db);
         }
 
