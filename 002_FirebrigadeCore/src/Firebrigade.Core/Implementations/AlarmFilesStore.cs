@@ -57,14 +57,7 @@ namespace Firebrigade.Core.Implementations
 
 			lock (_syncLock)
 			{
-				DbRetryHelper.ExecuteWithRetry(() =>
-				{
-					using var db = _dbHelper.GetDB();
-					if (file.Id <= 0)
-						db.Insert(file);
-					else
-						db.Update(file);
-				});
+				InsertOrUpdate(file, file.Id);
 				return file.Id;
 			}
 		}

@@ -65,14 +65,7 @@ namespace Firebrigade.Core.Implementations
 
 			lock (_syncLock)
 			{
-				DbRetryHelper.ExecuteWithRetry(() =>
-				{
-					using var db = _dbHelper.GetDB();
-					if (incidentCategory.Id <= 0)
-						db.Insert(incidentCategory);
-					else
-						db.Update(incidentCategory);
-				});
+				InsertOrUpdate(incidentCategory, incidentCategory.Id);
 				return incidentCategory.Id;
 			}
 		}

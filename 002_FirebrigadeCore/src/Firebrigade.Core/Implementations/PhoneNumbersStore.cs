@@ -75,14 +75,7 @@ namespace Firebrigade.Core.Implementations
 
 			lock (_syncLock)
 			{
-				DbRetryHelper.ExecuteWithRetry(() =>
-				{
-					using var db = _dbHelper.GetDB();
-					if (number.Id <= 0)
-						db.Insert(number);
-					else
-						db.Update(number);
-				});
+				InsertOrUpdate(number, number.Id);
 				return number.Id;
 			}
 		}
