@@ -129,6 +129,19 @@ public class CoreTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => bus.InvokeAsync(new SetAlertReactionEvent(404, AlertReaction.Negative)));
     }
 
+    // Log rows are written in the background at any moment: an alarm stored meanwhile still gets its own id.
+    [Fact]
+    public async Task AddAlarm_ReturnsItsOwnId_WhileLogRowsAreWritten()
+    {
+        await using var app = await App.StartAsync();
+        for (var i = 0; i < 50; i++)
+        {
+            app.Get<IAnalytics>().PublishInfo("alarm coming");
+            var id = await app.Bus.InvokeAsync<long>(new AddAlarmCommand("+420777111222", $"P-NB {i}"));
+            Assert.Equal($"P-NB {i}", (await GetAlarm(app.Bus, id))?.Message);
+        }
+    }
+
     [Fact]
     public async Task CallAlertRecord_IsMergedIntoTheRealAlert()
     {

@@ -177,6 +177,7 @@ public class CallAlertTests : AlertHostTest
     {
         SetUp(callBox: true);
         Line(Until("activity: AlertActivity", "call +420777123456"), "notification 1001: Poplach | Alert call detected");
+        Line(Run("screen"), "tv_content TextView \"Alert call detected\"");
         Run("call +420777123456", "call +420600000000");
 
         Sms("+420777123456", "P-LES pozar");

@@ -72,10 +72,9 @@ namespace Firebrigade.Core.Implementations
 			}
 		}
 
-		public async Task AddAsync(LogEntry log)
-		{
-			await DbRetryHelper.ExecuteWithRetryAsync(() => _dbHelper.GetAsyncDB().InsertAsync(log));
-		}
+		// On its own connection: the shared async connection gives an insert the last row id of that connection, so a log row
+		// written there at the same moment as an alarm would hand the alarm the log row's id.
+		public Task AddAsync(LogEntry log) => Task.Run(() => Add(log));
 
 		public async Task DeleteAsync(LogEntry log)
 		{
