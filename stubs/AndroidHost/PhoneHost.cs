@@ -5,6 +5,7 @@ using Android.Content;
 using AndroidStandIn;
 using AndroidStandIn.Servers;
 using Microsoft.Extensions.Hosting;
+using App = FirebrigadeSMS.App.Android.App;
 
 namespace AndroidHost;
 
@@ -23,13 +24,12 @@ public class PhoneHost : IDisposable
         _logs.Stop();
     }
 
-    // The earlier boot's process ends: activities and services go, its generic host (Wolverine) stops.
-    static object? _ended;
-    static void End()
+    // The earlier boot's process ends: activities and services go, its generic host (Wolverine) stops, and the app's statics
+    // are as a new process finds them. The notification shade is the system's: with keepNotifications it keeps the app's.
+    static void End(bool keepNotifications = false)
     {
-        Phone.Reset();
-        if (FirebrigadeSMS.App.Android.App.ContainerScope is not { } scope || scope == _ended) return;
-        _ended = scope;
+        Phone.Reset(keepNotifications);
+        if (App.ContainerScope is not { } scope) return;
         // Its log lines are written in the background, in order: once a last one is stored, its writes are done (a phone kills the process).
         if (scope.ServiceProvider.GetService(typeof(Firebrigade.Core.Interfaces.IAnalytics)) is Firebrigade.Core.Interfaces.IAnalytics analytics
             && scope.ServiceProvider.GetService(typeof(Firebrigade.Core.Interfaces.ILogsStore)) is Firebrigade.Core.Interfaces.ILogsStore logs)
@@ -43,7 +43,12 @@ public class PhoneHost : IDisposable
             earlier.StopAsync().Wait(TimeSpan.FromSeconds(5));
             earlier.Dispose();
         }
+        typeof(App).GetProperty(nameof(App.IsInitialized))!.SetValue(null, false);
+        typeof(App).GetProperty(nameof(App.ContainerScope))!.SetValue(null, null);
     }
+
+    // `kill`: the system ends the app's process; a `tap-notification` then starts it again for that notification.
+    bool _killed;
 
     // A new phone process: nothing of an earlier boot in memory, the app's data cleared on reset. The start lasts while the app
     // initializes behind its splash screen, then a second of the main clock (the main screen's delayed first dialog shows).
@@ -61,17 +66,22 @@ public class PhoneHost : IDisposable
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Phone.Culture;
         return Produced(() =>
         {
-            Phone.Boot(typeof(FirebrigadeSMS.App.Android.App).Assembly);
-            var started = System.Diagnostics.Stopwatch.StartNew();
-            while ((FirebrigadeSMS.App.Android.App.InitializationTask is { IsCompleted: false } || Phone.TopActivity is FirebrigadeSMS.App.Android.SplashActivity)
-                && started.Elapsed.TotalSeconds < 30)
-            {
-                RunDue();
-                Thread.Sleep(20);
-            }
+            Phone.Boot(typeof(App).Assembly);
+            WhileStarting();
             Settle();
             Wait(1);
         });
+    }
+
+    // The main looper runs while the app initializes behind its splash screen.
+    static void WhileStarting()
+    {
+        var started = System.Diagnostics.Stopwatch.StartNew();
+        while ((App.InitializationTask is { IsCompleted: false } || Phone.TopActivity is FirebrigadeSMS.App.Android.SplashActivity) && started.Elapsed.TotalSeconds < 30)
+        {
+            RunDue();
+            Thread.Sleep(20);
+        }
     }
 
     // Echoes the command, runs it, lets the phone settle; returns the lines it printed after the echo.
@@ -170,7 +180,12 @@ public class PhoneHost : IDisposable
             case "notification-removed": Phone.RemoveNotifications(words[1]); break;
             case "call": Phone.IncomingCall(words[1]); break;
             case "lock": (Phone.ScreenOn, Phone.Locked) = (false, true); break;
-            case "tap-notification": if (!Phone.TapNotification(int.Parse(words[1]))) throw new InvalidOperationException($"no notification {words[1]}"); break;
+            case "kill": End(keepNotifications: true); _killed = true; break;
+            case "tap-notification":
+                if (_killed) { Phone.Boot(typeof(App).Assembly, launch: false); _killed = false; }
+                if (!Phone.TapNotification(int.Parse(words[1]))) throw new InvalidOperationException($"no notification {words[1]}");
+                WhileStarting();
+                break;
             case "location": Phone.SetLocation(Number(words[1]), Number(words[2])); break;
             case "pick":
                 if (words.Length == 3 && double.TryParse(words[1], CultureInfo.InvariantCulture, out var lat) && double.TryParse(words[2], CultureInfo.InvariantCulture, out var lng)

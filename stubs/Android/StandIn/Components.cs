@@ -47,8 +47,9 @@ namespace AndroidStandIn
         // Runs on the main thread after what runs now, as the system delivers its calls.
         public static void Post(System.Action action) => _main.Post(action);
 
-        // Starts the app's process: reads its manifest, creates its Application, launches the MainLauncher activity.
-        public static void Boot(Assembly app)
+        // Starts the app's process: reads its manifest, creates its Application, launches the MainLauncher activity
+        // (unless the process starts for something else, such as a notification's tap).
+        public static void Boot(Assembly app, bool launch = true)
         {
             App = app;
             AppDir = Path.GetDirectoryName(app.Location)!;
@@ -68,7 +69,7 @@ namespace AndroidStandIn
                     new object[] { System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null)!;
             Application.Context = application;
             application.OnCreate();
-            StartActivity(new Intent(application, Types<Activity>().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)));
+            if (launch) StartActivity(new Intent(application, Types<Activity>().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)));
             Looper.MainLooper!.RunDue();
         }
 

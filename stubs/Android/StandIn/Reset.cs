@@ -4,7 +4,8 @@ namespace AndroidStandIn
     public static partial class Phone
     {
         // The old app's activities and services end their lifecycle (so its own counters agree), unseen; then every queue and list is emptied.
-        public static void Reset()
+        // When only the app's process ends (keepNotifications), the system's notification shade keeps what the app posted.
+        public static void Reset(bool keepNotifications = false)
         {
             var output = Out;
             Out = System.IO.TextWriter.Null;
@@ -17,7 +18,12 @@ namespace AndroidStandIn
             Activities.Clear(); Services.Clear();
             (_shown, _pick, _otherNotificationId) = (null, null, 0);
             lock (_dialogs) _dialogs.Clear();
-            lock (_services) _services.Clear();
+            lock (_services)
+            {
+                var shade = keepNotifications ? _services.GetValueOrDefault(typeof(Android.App.NotificationManager)) : null;
+                _services.Clear();
+                if (shade is not null) _services[typeof(Android.App.NotificationManager)] = shade;
+            }
             lock (Toasts) Toasts.Clear();
             lock (Transcript) Transcript.Clear();
             lock (Logcat) Logcat.Clear();

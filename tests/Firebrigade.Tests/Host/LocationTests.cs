@@ -40,6 +40,12 @@ public class LocationTests : HostTest
         var duration = Line(Run("prefs"), "PrefsPeriodicLocationCheckDuration");
         NoLine(Run("wait 3", "notifications"), "notification 1002");
         Assert.Equal(duration, Line(Run("prefs"), "PrefsPeriodicLocationCheckDuration"));
+
+        // The notification outlives the app's process: its tap starts the app through the splash screen, and stop clears it.
+        Run("sms +420777111222 VYJEZD PRO pozar louky", "wait 2", "tap b_answer_yes", "wait 2", "kill");
+        Line(Run("tap-notification 1002"), "activity: SplashActivity");
+        Line(Run("screen"), "text_current_distance_value TextView \"21127,064 m\"");
+        Line(Run("tap button_stop_distance_check"), "notification 1002: cancelled");
     }
 
     [Fact]

@@ -107,12 +107,13 @@ public class LocationService(
 
     public void StopPeriodicDistanceCheck()
     {
+        // The notification may be left from a check of an earlier process.
+        notificationManager.CloseAppNotification(DistanceCheckNotificationId);
         if (_periodicCheck == null)
             return;
 
         _periodicCheck = null;
         _handler.RemoveCallbacksAndMessages(null);
-        notificationManager.CloseAppNotification(DistanceCheckNotificationId);
         analytics.PublishInfo("Periodic distance check stopped.");
     }
 }
