@@ -227,7 +227,7 @@ public class PhoneHost : IDisposable
         return intent;
     }
 
-    // `server version <code>|off`, `server logs on|off|refuse <n>`, `server logs` (what the collector received).
+    // `server version <code>|off`, `server logs on|off|refuse <n>|slow <ms>`, `server logs` (what the collector received).
     void Server(string[] words)
     {
         (LocalHttpServer server, string name) = words[1] == "version" ? ((LocalHttpServer)_versions, VersionServer.HostName) : (_logs, "logs.example");
@@ -236,6 +236,7 @@ public class PhoneHost : IDisposable
             case "off": server.Stop(); Phone.Routes.TryRemove(name, out _); return;
             case null when server == _logs: _logs.Lines.ToList().ForEach(l => Show($"log: {l}")); return;
             case "refuse": _logs.RefuseNext = int.Parse(words[3]); return;
+            case "slow": _logs.DelayMs = int.Parse(words[3]); return;
             case { } code when server == _versions: _versions.LastVersionCode = code; break;
         }
         if (server.Port == 0 || !Phone.Routes.ContainsKey(name)) Phone.Routes[name] = $"127.0.0.1:{server.Start()}";

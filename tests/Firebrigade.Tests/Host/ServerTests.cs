@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using Firebrigade.Core.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Firebrigade.Tests.InHost;
 
@@ -53,9 +55,9 @@ public class ServerTests : HostTest
     }
 
     // The send runs in the background until its result toast.
-    void SendLogs()
+    void SendLogs(string command = "tap b_settings_send_logs")
     {
-        var done = Run("tap b_settings_send_logs").Any(l => l.StartsWith("toast: Logy odeslány."));
+        var done = Run(command).Any(l => l.StartsWith("toast: Logy odeslány."));
         Assert.True(done || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith("toast: Logy odeslány.")), 10000));
     }
 
@@ -71,6 +73,13 @@ public class ServerTests : HostTest
     {
         Onboarded();
         Run("tap ll_tab_3", "tap b_settings_section_general_settings/header_container");
+        // A slow collector: the button shows the send's progress; once the collector is gone, the rest stays.
+        Run("server logs on", "server logs slow 5000");
+        var sending = Line(Run("tap b_settings_send_logs", "screen"), "b_settings_send_logs Button");
+        Assert.Contains(sending.Split('"')[1], new[] { "Připravuji…", "Odesílám…", "Čekejte…" });
+        SendLogs("server logs off");
+        Run("server logs slow 0");
+
         var before = Unsynced();
         Assert.True(before > 0);
         SendLogs();
@@ -78,7 +87,8 @@ public class ServerTests : HostTest
 
         Run("server logs on", "server logs refuse 3");
         SendLogs();
-        Assert.Equal(0, Unsynced());
+        // Shown is what is left: rows the app logged after the send (the version check's, say) wait for the next one.
+        Assert.Equal(FirebrigadeSMS.App.Android.App.ContainerScope!.ServiceProvider.GetRequiredService<ILogsStore>().GetUndispatchedCount(), Unsynced());
         Assert.Equal(3, Host.Logs.Refused);
         var ids = Host.Logs.Lines.Select(l => int.Parse(Regex.Match(l, "\"Id\":(\\d+)").Groups[1].Value)).Order().ToList();
         Assert.Equal(Enumerable.Range(1, ids.Count), ids);
