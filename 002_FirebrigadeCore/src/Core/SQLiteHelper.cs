@@ -45,7 +45,8 @@ namespace Firebrigade.Core
         }
         public SQLiteAsyncConnection GetAsyncDB()
         {
-            return new SQLiteAsyncConnection(DbPath);
+            // Without FullMutex sqlite-net locks the shared connection for each call, so an insert reads back its own row id.
+            return new SQLiteAsyncConnection(DbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
         }
         public void InitializeDatabase()
         {

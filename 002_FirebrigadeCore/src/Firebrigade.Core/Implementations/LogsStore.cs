@@ -72,9 +72,10 @@ namespace Firebrigade.Core.Implementations
 			}
 		}
 
-		// On its own connection: the shared async connection gives an insert the last row id of that connection, so a log row
-		// written there at the same moment as an alarm would hand the alarm the log row's id.
-		public Task AddAsync(LogEntry log) => Task.Run(() => Add(log));
+		public async Task AddAsync(LogEntry log)
+		{
+			await DbRetryHelper.ExecuteWithRetryAsync(() => _dbHelper.GetAsyncDB().InsertAsync(log));
+		}
 
 		public async Task DeleteAsync(LogEntry log)
 		{
