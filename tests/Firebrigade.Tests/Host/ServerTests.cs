@@ -98,5 +98,16 @@ public class ServerTests : HostTest
         var shipped = Host.Logs.Lines.Count();
         Run("check cb_disable_auto_log_sending off");
         Assert.True(SpinWait.SpinUntil(() => Host.Logs.Lines.Count() > shipped, 5000));
+
+        // Another writer holds the database: the sent rows can't be deleted, so the send fails and they stay.
+        Run("check cb_disable_auto_log_sending on");
+        var left = Unsynced();
+        using (var other = new SQLite.SQLiteConnection($"{AndroidStandIn.Phone.DataDir}/databases/firebrigade_dbx.db"))
+        {
+            other.Execute("BEGIN IMMEDIATE");
+            var failed = Run("tap b_settings_send_logs");
+            Assert.True(failed.Any(l => l.StartsWith("toast: Odeslání logů selhalo.")) || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith("toast: Odeslání logů selhalo.")), 10000));
+        }
+        Assert.True(Unsynced() >= left);
     }
 }
