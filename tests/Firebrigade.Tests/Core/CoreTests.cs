@@ -23,7 +23,7 @@ namespace Firebrigade.Tests.Core;
 
 public class CoreTests
 {
-    static readonly string DbPath = $"{Phone.DataDir}/databases/firebrigade_dbx.db";
+    internal static readonly string DbPath = $"{Phone.DataDir}/databases/firebrigade_dbx.db";
 
     // A fresh install. Pooled connections still point at the old file, so they are closed once it is gone.
     static void FreshData()

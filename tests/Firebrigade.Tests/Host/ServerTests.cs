@@ -55,10 +55,10 @@ public class ServerTests : HostTest
     }
 
     // The send runs in the background until its result toast.
-    void SendLogs(string command = "tap b_settings_send_logs")
+    void SendLogs(string command = "tap b_settings_send_logs", string toast = "toast: Logy odeslány.")
     {
-        var done = Run(command).Any(l => l.StartsWith("toast: Logy odeslány."));
-        Assert.True(done || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith("toast: Logy odeslány.")), 10000));
+        var done = Run(command).Any(l => l.StartsWith(toast));
+        Assert.True(done || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith(toast)), 10000));
     }
 
     // The count is read in the background and then shown.
@@ -102,11 +102,10 @@ public class ServerTests : HostTest
         // Another writer holds the database: the sent rows can't be deleted, so the send fails and they stay.
         Run("check cb_disable_auto_log_sending on");
         var left = Unsynced();
-        using (var other = new SQLite.SQLiteConnection($"{AndroidStandIn.Phone.DataDir}/databases/firebrigade_dbx.db"))
+        using (var other = new SQLite.SQLiteConnection(Core.CoreTests.DbPath))
         {
             other.Execute("BEGIN IMMEDIATE");
-            var failed = Run("tap b_settings_send_logs");
-            Assert.True(failed.Any(l => l.StartsWith("toast: Odeslání logů selhalo.")) || SpinWait.SpinUntil(() => Run("wait 0.2").Any(l => l.StartsWith("toast: Odeslání logů selhalo.")), 10000));
+            SendLogs(toast: "toast: Odeslání logů selhalo.");
         }
         Assert.True(Unsynced() >= left);
     }
