@@ -171,7 +171,7 @@ public class PhoneHost : IDisposable
             case "dialog" when int.TryParse(words[1], out var item): Phone.PressDialogItem(item); break;
             case "dialog": Phone.PressDialogButton(words[1]); break;
             case "menu": Phone.Menu(words[1]); break;
-            case "back": if (!Phone.CancelDialog()) Phone.Back(); break;
+            case "back": if (!Phone.CancelDialog() && !Phone.Pick(null)) Phone.Back(); break;
             case "sms": Phone.ReceiveSms(words[1], Rest(2)); break;
             case "notification":
                 var parts = Rest(2).Split(" | ", 2);

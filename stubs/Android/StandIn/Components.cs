@@ -15,7 +15,7 @@ namespace AndroidStandIn
     {
         static readonly Handler _main = new(Looper.MainLooper!);
         static Activity? _shown;
-        static System.Action<string>? _pick;
+        static System.Action<string?>? _pick;
         static int _otherNotificationId;
 
         public static Assembly? App { get; private set; }
@@ -321,17 +321,18 @@ namespace AndroidStandIn
             return Types<NotificationListenerService>().Where(t => enabled.Contains($"{PackageName}/{ClassName(t)}")).Select(t => (NotificationListenerService)Running(t)).ToList();
         }
 
-        // ---- pickers: the app waits for the host's `pick <value>` ----
+        // ---- pickers: the app waits for the host's `pick <value>`; `back` cancels (null: nothing picked) ----
 
-        public static void AwaitPick(string what, System.Action<string> answer)
+        public static void AwaitPick(string what, System.Action<string?> answer)
         {
             _pick = answer;
             Print("activity", $"pick {what}".Trim());
         }
 
-        public static bool Pick(string value)
+        public static bool Pick(string? value)
         {
             var answer = Interlocked.Exchange(ref _pick, null);
+            if (answer is not null && value is null) Print("activity", TopActivity?.GetType().Name ?? "home");
             answer?.Invoke(value);
             return answer is not null;
         }

@@ -8,6 +8,7 @@ using Firebrigade.Core.Models;
 using Firebrigade.Core.Queries;
 using FirebrigadeSMS.App.Android.Adapters;
 using Microsoft.Extensions.DependencyInjection;
+using PhoneNumbers;
 using System.Runtime.Versioning;
 using Wolverine;
 
@@ -47,9 +48,11 @@ public class AlertRecordHistoryFragment : Fragment
 
         try
         {
-            var contactNames = _phoneNumbersStore.Get().ToDictionary(p => p.Phone, p => p.Name);
+            var phoneUtil = PhoneNumberUtil.GetInstance();
+            var phoneNumbers = _phoneNumbersStore.Get();
             var records = _alarmsStore.Get();
-            records.ForEach(r => r.ContactName = contactNames.GetValueOrDefault(r.Contact ?? string.Empty));
+            records.ForEach(r => r.ContactName = phoneNumbers.FirstOrDefault(p => phoneUtil.IsNumberMatch(r.Contact ?? string.Empty, p.Phone)
+                is PhoneNumberUtil.MatchType.EXACT_MATCH or PhoneNumberUtil.MatchType.NSN_MATCH or PhoneNumberUtil.MatchType.SHORT_NSN_MATCH)?.Name);
             _lvAlertHistory.Adapter = new AlarmsListAdapter(_activity, records, _alarmsStore, _analytics);
 
             var statistic = await _messageBus.InvokeAsync<AlertReactionStatistic>(new GetAlertReactionStatisticQuery());

@@ -38,12 +38,12 @@ namespace Android.App
             AndroidStandIn.Phone.Post(() => AndroidStandIn.Phone.Destroy(this));
         }
 
-        // A pick is answered by the host's `pick <value>`: the picked row of the table the intent names; anything else starts as usual.
+        // A pick is answered by the host's `pick <value>`: the picked row of the table the intent names (`back`: cancelled, no data); anything else starts as usual.
         public void StartActivityForResult(Intent intent, int requestCode)
         {
             if (intent.Action == Intent.ActionPick && intent.ComponentType is null)
-                AndroidStandIn.Phone.AwaitPick(intent.Data?.ToString() ?? intent.Action, value => OnActivityResult(requestCode, Result.Ok,
-                    new Intent().SetData(Android.Net.Uri.Parse(intent.Data is null ? value : $"{intent.Data}/{System.Uri.EscapeDataString(value)}"))));
+                AndroidStandIn.Phone.AwaitPick(intent.Data?.ToString() ?? intent.Action, value => OnActivityResult(requestCode, value is null ? Result.Canceled : Result.Ok,
+                    value is null ? null : new Intent().SetData(Android.Net.Uri.Parse(intent.Data is null ? value : $"{intent.Data}/{System.Uri.EscapeDataString(value)}"))));
             else
                 StartActivity(intent);
         }

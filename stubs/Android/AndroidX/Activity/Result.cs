@@ -12,7 +12,7 @@ namespace AndroidX.Activity.Result
         readonly IActivityResultCallback _callback;
         public ActivityResultLauncher(Contract.ActivityResultContract contract, IActivityResultCallback callback) { _contract = contract; _callback = callback; }
         public void Launch(Java.Lang.Object? input) =>
-            AndroidStandIn.Phone.AwaitPick(input?.ToString() ?? "", value => _callback.OnActivityResult(_contract.ParseResult(value)));
+            AndroidStandIn.Phone.AwaitPick(input?.ToString() ?? "", value => _callback.OnActivityResult(value is null ? null : _contract.ParseResult(value)));
     }
 }
 
