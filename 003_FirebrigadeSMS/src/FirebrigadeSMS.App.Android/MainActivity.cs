@@ -84,6 +84,7 @@ public class MainActivity
     private bool _unitDialogAlreadyShown;
     private bool _initializationRedirected;
     private bool _firstRunOnboardingInProgress;
+    private CurrentActivityService? activityService;
 
     // Scheduled unit info dialog display
     private global::Android.OS.Handler? _unitDialogHandler;
@@ -118,7 +119,7 @@ public class MainActivity
             }
 
             var validApplication = Application.GetRequiredValueOfType<global::Android.App.Application>();
-            var activityService = new CurrentActivityService();
+            activityService = new CurrentActivityService();
 
             validApplication.RegisterActivityLifecycleCallbacks(activityService);
 
@@ -207,7 +208,15 @@ public class MainActivity
             btnSupportWithCoffee.Click += async (_, _) =>
             {
                 analytics.PublishInfo(message: "Go to the web - donate app.");
-                await Browser.OpenAsync("https://donations.example/", BrowserLaunchMode.SystemPreferred);
+                try
+                {
+                    await Browser.OpenAsync("https://donations.example/", BrowserLaunchMode.SystemPreferred);
+                }
+                catch (Exception ex)
+                {
+                    analytics.TrackException(ex);
+                    DialogHelper.ShowToastMessage(this, Resource.String.message_no_browser_available);
+                }
             };
             
             // First, we must show main app screen (to have the news)
@@ -336,6 +345,17 @@ public class MainActivity
         base.OnPause();
     }
     
+    protected override void OnDestroy()
+    {
+        // Each main activity registers its own lifecycle callbacks: a recreated one must not add to them.
+        if (activityService != null)
+        {
+            Application?.UnregisterActivityLifecycleCallbacks(activityService);
+        }
+
+        base.OnDestroy();
+    }
+
     public override void OnRequestPermissionsResult(
         int requestCode, 
         string[] permissions, 

@@ -12,7 +12,7 @@ namespace FirebrigadeSMS.App.Android;
 /// <summary>
 /// Broadcast receiver for incoming SMS messages that handles alert notifications.
 /// </summary>
-[BroadcastReceiver(Enabled = true, Label = "Sms Receiver", Exported = true)]
+[BroadcastReceiver(Enabled = true, Label = "Sms Receiver", Exported = true, Permission = "android.permission.BROADCAST_SMS")]
 [IntentFilter(new[] { Telephony.Sms.Intents.SmsDeliverAction, Telephony.Sms.Intents.SmsReceivedAction }, Priority = 1000)]
 [SupportedOSPlatform("android28.0")]
 public class SmsReceiver : BroadcastReceiver
@@ -25,20 +25,18 @@ public class SmsReceiver : BroadcastReceiver
         try
         {
             var messages = Telephony.Sms.Intents.GetMessagesFromIntent(receivedIntent);
-            if (messages is null)
+            if (messages is null || messages.Length == 0)
                 return;
 
-            foreach (var message in messages)
-            {
-                var phoneNumber = message.OriginatingAddress ?? string.Empty;
-                var body = message.MessageBody ?? string.Empty;
+            // The parts of a long SMS arrive together in one broadcast: they are one message.
+            var phoneNumber = messages[0].OriginatingAddress ?? string.Empty;
+            var body = string.Concat(messages.Select(message => message.MessageBody));
 
-                var serviceIntent = new Intent(receivedContext, typeof(SmsProcessingService));
-                serviceIntent.PutExtra(SmsProcessingService.PhoneNumberExtra, phoneNumber);
-                serviceIntent.PutExtra(SmsProcessingService.MessageExtra, body);
+            var serviceIntent = new Intent(receivedContext, typeof(SmsProcessingService));
+            serviceIntent.PutExtra(SmsProcessingService.PhoneNumberExtra, phoneNumber);
+            serviceIntent.PutExtra(SmsProcessingService.MessageExtra, body);
 
-                ContextCompat.StartForegroundService(receivedContext, serviceIntent);
-            }
+            ContextCompat.StartForegroundService(receivedContext, serviceIntent);
         }
         catch (Exception ex)
         {

@@ -59,6 +59,7 @@ public class AlertActivity : Activity
     private long CurrentAlertId;
     private CancellationTokenSource? _cancellationTokenSource;
     private bool _initializationRedirected;
+    private bool _isDuplicateInstance;
     private global::Android.OS.Handler? _autoCloseHandler;
     private Action? _autoCloseAction;
     private volatile bool _reachedStationAlready = false;
@@ -275,6 +276,7 @@ public class AlertActivity : Activity
         if (_alertStateManager.IsOn)
         {
             analytics.PublishWarning("Finish alert activity from Init method.");
+            _isDuplicateInstance = true;
             Finish();
             return;
         }
@@ -349,7 +351,8 @@ public class AlertActivity : Activity
 
     protected override void OnDestroy()
     {
-        if (_initializationRedirected)
+        // A redirected or duplicate instance never took the alert: the shown alert keeps its alarm and state.
+        if (_initializationRedirected || _isDuplicateInstance)
         {
             base.OnDestroy();
             return;
@@ -357,6 +360,12 @@ public class AlertActivity : Activity
 
         try
         {
+            StopDistanceUpdate();
+            if (_autoCloseAction != null)
+            {
+                _autoCloseHandler?.RemoveCallbacks(_autoCloseAction);
+            }
+
             activeAlarmService.StopActiveAlarm("Close alert dialog. OnDestroy method.");
 
             if (wakeLock != null && wakeLock.IsHeld)
@@ -495,7 +504,7 @@ public class AlertActivity : Activity
                     await _messageBus.InvokeAsync(new RefreshCallAlertRecordCommand(oldId, newAlertId));
                 }
             }
-            else if (tvLastAlertId != null)
+            if (tvLastAlertId != null)
             {
                 RunOnUiThread(() => { if (tvLastAlertId != null) tvLastAlertId.Text = newAlertId.ToString(); });
             }
@@ -562,6 +571,7 @@ public class AlertActivity : Activity
         _cancellationTokenSource?.Cancel();
         _cancellationTokenSource?.Dispose();
         _cancellationTokenSource = new CancellationTokenSource();
+        var token = _cancellationTokenSource.Token;
         _reachedStationAlready = false;
 
         var hasLocationPermission = PermissionHelper.HasLocationPermissions(this);
@@ -569,7 +579,7 @@ public class AlertActivity : Activity
 
         _ = Task.Run(async () =>
         {
-            while (!_cancellationTokenSource.Token.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 try
                 {

@@ -71,6 +71,7 @@ namespace FirebrigadeSMS.App.Android
                             _analytics.PublishInfo("Device is locked - show password screen.", new { AlarmIniciator });
                             intent.AddFlags(ActivityFlags.NewTask);
                             context?.StartActivity(intent);
+                            StartAlertActivityDirectly(phoneNumber, message, alertId);
                         }
                         else
                         {

@@ -273,11 +273,15 @@ namespace AndroidStandIn
             foreach (var receiver in receivers.ToList()) ((BroadcastReceiver)System.Activator.CreateInstance(receiver)!).OnReceive(Application.Context, intent);
         });
 
-        // An SMS arrives: the SMS_RECEIVED broadcast carries it.
+        // An SMS arrives: the SMS_RECEIVED broadcast carries it, a long text in the parts the network splits it into
+        // (153 characters each past 160, or 67 past 70 when a character needs UCS-2).
         public static void ReceiveSms(string from, string text)
         {
+            var ascii = text.All(char.IsAscii);
+            var size = text.Length <= (ascii ? 160 : 70) ? System.Math.Max(1, text.Length) : ascii ? 153 : 67;
             var intent = new Intent(Telephony.Sms.Intents.SmsReceivedAction);
-            intent.ExtrasStore.Put("pdus", new[] { new Android.Telephony.SmsMessage(from, text) });
+            intent.ExtrasStore.Put("pdus", text.Length == 0 ? new[] { new Android.Telephony.SmsMessage(from, text) }
+                : text.Chunk(size).Select(part => new Android.Telephony.SmsMessage(from, new string(part))).ToArray());
             SendBroadcast(intent);
         }
 

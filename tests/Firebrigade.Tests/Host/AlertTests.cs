@@ -93,6 +93,15 @@ public class AlertTests : AlertHostTest
         Close();
         Run("back", "lock");
         Line(Sms("+420777123456", "P-LES treti"), "activity: AlertActivity");
+
+        // Left for the main screen rather than closed, the alert screen ends its updates as it goes.
+        var left = Phone.TopActivity!;
+        Line(Run("tap-notification 72"), "activity: MainActivity");
+        var since = left.FindViewById<Android.Widget.TextView>(FirebrigadeSMS.App.Android.Resource.Id.tv_alert_since_alert)!;
+        since.Text = "";
+        Thread.Sleep(1500);
+        Run("");
+        Assert.Equal("", since.Text);
     }
 
     [Fact]
@@ -133,6 +142,14 @@ public class AlertTests : AlertHostTest
         Close();
         Sms("+420777123456", "VYJEZD PRO cviceni");
         NoLine(Run("", "screen"), "tv_alert_category_key");
+        Close();
+
+        // A long SMS arrives in parts: one alert, with the whole text and the key from its second part.
+        var text = "VYJEZD PRO JSDH " + string.Concat(Enumerable.Repeat("obec Horni Dolni cp 12, ", 6)) + "P-LES pozar lesa";
+        Sms("+420777123456", text);
+        var whole = Until("tv_alert_category_key", "screen", "screen");
+        Line(whole, $"tv_content TextView \"{text}\"");
+        Line(whole, "tv_alert_category_key TextView \"P-\"");
     }
 
     [Fact]
@@ -148,6 +165,10 @@ public class AlertTests : AlertHostTest
         Assert.True(Is("+420 777 123 456", "P-LES") && Is("00420777123456", "P-LES") && Is("777123456", "P-LES"));
         Assert.True(Is("777999888", "hzs: P-LES") && Is("777999888", "velky POPLACH"));
         Assert.False(Is("777999888", "P-LES"));
+        // An empty entry (a trailing or doubled separator) filters nothing.
+        Prefs.SetValue("alert_filter_start", "VYJEZD;");
+        list[1].FilterContains = "poplach;;";
+        Assert.False(Is("+420600000000", "P-LES") || Is("777999888", "P-LES"));
 
         Prefs.SetValue("global_filter_start_with", "JSDH");
         Prefs.SetValue("global_filter_contains", "obec;mesto");

@@ -54,7 +54,9 @@ public class CategoryTests : HostTest
     {
         OnCategories("positive");
         var before = Categories();
-        Line(Run("tap b_add_category", "tap b_edit_category"), "toast: Zadejte název kategorie.");
+        var empty = Run("tap b_add_category", "tap b_edit_category");
+        Line(empty, "toast: Zadejte název kategorie.");
+        NoLine(empty, "toast: Uloženo");
         Line(Run("type et_edit_category_name Cvičení", "tap b_edit_category"), "toast: Zadejte klíč kategorie.");
         Line(Run("type et_edit_category_key_filter P-LES", "tap b_edit_category"), "toast: Tento klíč už má jiná kategorie.");
         Line(Run("type et_edit_category_key_filter CVIC", "type et_edit_category_name Požár", "tap b_edit_category"), "toast: Kategorie s tímto názvem už existuje.");

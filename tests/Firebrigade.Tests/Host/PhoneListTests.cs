@@ -50,10 +50,14 @@ public class PhoneListTests : HostTest
         Run("tap b_add_contact", "type et_edit_contact_name Jan", "type et_edit_contact_phone 777000111", "tap b_edit_contact");
         Assert.Equal(["+420777123456|+420777123456||", "Jan|777000111||"], Contacts());
 
-        Line(Run("tap b_add_contact", "tap b_edit_contact", "screen"), "til_edit_contact_phone TextInputLayout \"Zadejte telefonní číslo.\"");
+        var empty = Run("tap b_add_contact", "tap b_edit_contact", "screen");
+        Line(empty, "til_edit_contact_phone TextInputLayout \"Zadejte telefonní číslo.\"");
+        NoLine(empty, "toast: Uloženo");
         Line(Run("type et_edit_contact_phone 777 000 222", "tap b_edit_contact", "screen"), "til_edit_contact_phone TextInputLayout \"Číslo není platné telefonní číslo.\"");
         Line(Run("type et_edit_contact_phone 777000222", "type et_edit_contact_name Jan", "tap b_edit_contact"), "toast: Kontakt s tímto jménem už existuje.");
-        Line(Run("type et_edit_contact_name Eva", "type et_edit_contact_phone 777000111", "tap b_edit_contact"), "toast: Kontakt s tímto číslem už existuje.");
+        var duplicate = Run("type et_edit_contact_name Eva", "type et_edit_contact_phone 777000111", "tap b_edit_contact");
+        Line(duplicate, "toast: Kontakt s tímto číslem už existuje.");
+        NoLine(duplicate, "toast: Uloženo");
         Line(Run("check cb_phone_is_call_alert_number on"), "dialog: Služba usnadnění");
         NoLine(Run("dialog negative", "screen"), "cb_phone_is_call_alert_number CheckBox \"Poplach i při hovoru z tohoto čísla\" [checked]");
         Run("back");

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using AndroidStandIn;
 using Firebrigade.Core.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -24,6 +25,11 @@ public class ServerTests : HostTest
         Line(settings, "tv_app_version_current TextView \"Nainstalovaná verze: 1.0.0\"");
         Line(settings, "tv_app_version_available TextView \"Dostupná verze: 9.9.9\"");
         Line(Run("tap b_settings_download_new"), "browser: https://app-downloads.example/Aplication");
+        Phone.BrowserInstalled = false;
+        var noBrowser = Run("tap b_settings_download_new");
+        Line(noBrowser, "toast: Není k dispozici žádný prohlížeč.");
+        NoLine(noBrowser, "error:");
+        Phone.BrowserInstalled = true;
 
         Line(Run("check cb_disable_periodic_app_version_check on", "prefs"), "PrefsDisablePeriodicAutoAppVersionCheck = true");
         Line(Run("check cb_disable_periodic_app_version_check off"), "notification 73: Je dostupná nová verze aplikace");
@@ -108,5 +114,19 @@ public class ServerTests : HostTest
             SendLogs(toast: "toast: Odeslání logů selhalo.");
         }
         Assert.True(Unsynced() >= left);
+
+        // The background dispatch fails the same way (its rows sent, their delete refused): it waits its hour, so the
+        // writer's end sends nothing more.
+        using (var other = new SQLite.SQLiteConnection(Core.CoreTests.DbPath))
+        {
+            other.Execute("BEGIN IMMEDIATE");
+            var received = Host.Logs.Lines.Count();
+            Run("check cb_disable_auto_log_sending off");
+            Assert.True(SpinWait.SpinUntil(() => Host.Logs.Lines.Count() > received, 10000));
+            Thread.Sleep(5000);
+        }
+        var sent = Host.Logs.Lines.Count();
+        Run("wait 3");
+        Assert.Equal(sent, Host.Logs.Lines.Count());
     }
 }

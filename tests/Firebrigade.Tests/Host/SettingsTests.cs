@@ -1,3 +1,5 @@
+using AndroidStandIn;
+
 namespace Firebrigade.Tests.InHost;
 
 // The settings tests' steps: an onboarded app, a section opened on the settings tab, an SMS processed to its end.
@@ -68,6 +70,10 @@ public class SettingsTests : SettingsHostTest
         Assert.Equal("iv_permission_icon ImageView \"validation\"", IconOf(permissions, "Režim Nerušit"));
         var dnd = permissions.TakeWhile(l => l.Trim() != "tv_permission_name TextView \"Režim Nerušit\"").Count(l => l.Trim().StartsWith("row "));
         Line(Run($"row rv_permissions {dnd}"), "activity: android.settings.NOTIFICATION_POLICY_ACCESS_SETTINGS");
+        // A row's tap, again after it was bound anew, asks once.
+        var sendSms = permissions.TakeWhile(l => l.Trim() != "tv_permission_name TextView \"Odesílání SMS\"").Count(l => l.Trim().StartsWith("row "));
+        Run($"row rv_permissions {sendSms}");
+        Assert.Single(Run($"row rv_permissions {sendSms}"), l => l.StartsWith("activity: android.settings.APPLICATION_DETAILS_SETTINGS"));
         permissions = Run("tap b_permissions_section_general_settings/header_container", "tap b_permissions_section_general_settings/header_container", "screen");
         Assert.Equal("iv_permission_icon ImageView \"verified\"", IconOf(permissions, "Režim Nerušit"));
         NoLine(permissions, "error:");
@@ -113,6 +119,10 @@ public class SettingsTests : SettingsHostTest
         Line(shown, $"b_settings_custom_alarm_mode_from Button \"Od {from}\"");
         Line(shown, $"b_settings_custom_alarm_mode_to Button \"Do {to}\"");
         Line(shown, "b_settings_custom_alarm_mode_volume Button \"40 %\"");
+
+        // A phone switched to the 12-hour clock reads the times saved under the 24-hour one.
+        Host.Start(false, "en-US");
+        Line(Alert("hodiny"), "device: volume music 6/15");
     }
 
     [Fact]
@@ -154,6 +164,10 @@ public class SettingsTests : SettingsHostTest
 
         Run("tap ib_close");
         Open("b_alarm_sound_section_alarm_sound_settings");
+        // Its file is gone: the preview fails and gives the phone the volume its user set back.
+        File.Delete(Path.Combine(Phone.DataDir, "files", "siren.mp3"));
+        Phone.Service<Android.Media.AudioManager>().SetStreamVolume(Android.Media.Stream.Music, 5, 0);
+        Assert.Equal("device: volume music 5/15", Run("tap ib_play_alarm", "device").Last(l => l.StartsWith("device: volume music")));
         Line(Run("tap ib_files_delete"), "dialog: Smazat zvuk siren.mp3?");
         var deleted = Run("dialog positive", "screen");
         NoLine(deleted, "rb_alarm_item");

@@ -29,5 +29,10 @@ public class LogStreamContext : ILogStreamContext
         {
             return false;
         }
+        catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
+        {
+            // The client's own timeout: not sent.
+            return false;
+        }
     }
 }

@@ -14,15 +14,16 @@ public class FadeTimer
     {
         _cts?.Cancel();
         _cts = new CancellationTokenSource();
+        var token = _cts.Token;
         _elapsed = 0;
 
         _ = Task.Run(async () =>
         {
             try
             {
-                while (!_cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
-                    await Task.Delay(1, _cts.Token);
+                    await Task.Delay(1, token);
                     _elapsed++;
 
                     if (_elapsed >= _mFadeOutTime && _elapsed < _mFadeOutTime + _mFadingDuration)

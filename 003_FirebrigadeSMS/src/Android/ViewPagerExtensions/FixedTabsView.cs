@@ -18,7 +18,7 @@ public class FixedTabsView : LinearLayout, AndroidX.ViewPager.Widget.ViewPager.I
     private List<View> mTabs = new List<View>();
     private Context mContext;
     private AndroidX.ViewPager.Widget.ViewPager? mPager;
-    private string mDividerColor = "0xFF636363";
+    private string mDividerColor = "#FF636363";
     private int mDividerMarginTop = 12;
     private int mDividerMarginBottom = 21;
     private FirebrigadeSMS.App.Android.Interfaces.ITabsAdapter? mAdapter;
@@ -30,10 +30,12 @@ public class FixedTabsView : LinearLayout, AndroidX.ViewPager.Widget.ViewPager.I
 
     public FixedTabsView(Context context) : base(context, null)
     {
+        mContext = context;
     }
 
     public FixedTabsView(Context context, IAttributeSet? attrs) : base(context, attrs, 0)
     {
+        mContext = context;
     }
 
     public FixedTabsView(Context context, IAttributeSet? attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)

@@ -127,11 +127,11 @@ public class PhoneListAdapter : BaseAdapter
                 try
                 {
                     DeletePhoneNumber(v);
+                    DialogHelper.ShowToastMessage(owner, Resource.String.deleted, ToastLength.Short);
                 }
                 finally
                 {
                     ibDelete.Enabled = true;
-                    DialogHelper.ShowToastMessage(owner, Resource.String.deleted, ToastLength.Short);
                 }
             };
 

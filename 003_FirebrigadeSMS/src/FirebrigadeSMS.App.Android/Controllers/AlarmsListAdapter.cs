@@ -181,11 +181,11 @@ public class AlarmsListAdapter : BaseAdapter
                 try
                 {
                     DeleteAlertRecord(v);
+                    DialogHelper.ShowToastMessage(mainActivity, Resource.String.record_delete_confirmation);
                 }
                 finally
                 {
                     deleteButton.Enabled = true;
-                    DialogHelper.ShowToastMessage(mainActivity, Resource.String.record_delete_confirmation);
                 }
             };
         }

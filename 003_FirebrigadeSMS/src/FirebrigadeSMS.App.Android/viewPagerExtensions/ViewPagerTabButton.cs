@@ -18,11 +18,11 @@ public class ViewPagerTabButton : Button
     private int mLineHeightSelected = 6;
     private Paint mLinePaint = new Paint();
 
-    public ViewPagerTabButton(Context context) : base(context, null)
+    public ViewPagerTabButton(Context context) : this(context, null)
     {
     }
 
-    public ViewPagerTabButton(Context context, IAttributeSet? attrs) : base(context, attrs, 0)
+    public ViewPagerTabButton(Context context, IAttributeSet? attrs) : this(context, attrs, 0)
     {
     }
 

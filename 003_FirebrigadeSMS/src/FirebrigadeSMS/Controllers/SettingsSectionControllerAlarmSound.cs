@@ -270,9 +270,11 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
         private void PlayAlarm()
         {
+            AudioManager? audioManager = null;
+            var audioChanged = false;
             try
             {
-                var audioManager = _activity.GetSystemService(Context.AudioService).GetRequiredValueOfType<AudioManager>("_activity.GetSystemService(Context.AudioService)");
+                audioManager = _activity.GetSystemService(Context.AudioService).GetRequiredValueOfType<AudioManager>("_activity.GetSystemService(Context.AudioService)");
 
                 if (isAlarmPlaying)
                 {
@@ -298,6 +300,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
                     aRingMode = audioManager.RingerMode;
                     aStreamMode = audioManager.GetStreamVolume(Stream.Music);
+                    audioChanged = true;
 
                     if (PermissionHelper.HasDoNotDisturbPermission(_context))
                         audioManager.RingerMode = RingerMode.Normal;
@@ -357,6 +360,16 @@ namespace FirebrigadeSMS.App.Android.Controllers
             {
                 _analytics.TrackException(ex);
                 DialogHelper.ShowToastMessage(_activity, _activity.GetString(Resource.String.setup_alarm_mode_silent_error), ToastLength.Long);
+
+                // A start that failed after the ringer mode and volume were changed gives them back and frees its player.
+                if (audioChanged && !isAlarmPlaying)
+                {
+                    mPlayer?.Release();
+                    mPlayer = null;
+                    if (PermissionHelper.HasDoNotDisturbPermission(_context))
+                        audioManager!.RingerMode = aRingMode;
+                    audioManager!.SetStreamVolume(Stream.Music, aStreamMode, 0);
+                }
             }
         }
 

@@ -102,7 +102,6 @@ public class SettingsSectionControllerAlertTest : BaseSettingsSectionController
             finally
             {
                 this.bTestAlertFilter.Enabled = true;
-                DialogHelper.ShowToastMessage(this._activity, Resource.String.test_message_text_filter_info, ToastLength.Short);
             }
         };
     }
@@ -135,6 +134,7 @@ public class SettingsSectionControllerAlertTest : BaseSettingsSectionController
             var message = textMessage.TrimEnd() + " [" + dateTimeNow + "]";
 
             SmsHelper.SendSmsMessage(this._activity, this._analytics, pn, message);
+            DialogHelper.ShowToastMessage(this._activity, Resource.String.test_message_text_filter_info, ToastLength.Short);
         }
         catch (Exception e)
         {

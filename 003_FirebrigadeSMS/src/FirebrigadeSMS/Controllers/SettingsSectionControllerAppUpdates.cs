@@ -88,7 +88,7 @@ public class SettingsSectionControllerAppUpdates : BaseSettingsSectionController
             catch (Exception ex)
             {
                 _analytics.TrackException(ex);
-                throw;
+                DialogHelper.ShowToastMessage(_activity, Resource.String.message_no_browser_available);
             }                
         };
 

@@ -166,7 +166,7 @@ public class SettingsSectionControllerLocationAlert : BaseSettingsSectionControl
     {
         if (!PermissionHelper.HasLocationPermissions(_context))
         {
-            tvLocationPermissionWarning.Visibility = ViewStates.Visible;
+            _activity.RunOnUiThread(() => tvLocationPermissionWarning.Visibility = ViewStates.Visible);
             PermissionHelper.RequestLocationPermissions(_activity);
             return;
         }

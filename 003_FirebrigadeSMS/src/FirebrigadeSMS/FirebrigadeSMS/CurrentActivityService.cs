@@ -39,6 +39,10 @@ public class CurrentActivityService() : Java.Lang.Object, Application.IActivityL
 
     public void OnActivityDestroyed(Activity activity)
     {
+        if (CurrentActivity == activity)
+        {
+            CurrentActivity = null;
+        }
     }
 
     public Activity? GetCurrentActivity()

@@ -127,7 +127,17 @@ namespace FirebrigadeSMS.App.Android.Fragments
                 OpenPermissionSectionIfNeedIt();
                 
                 // Async version check
-                Task.Run(async () => await CheckCurrentAppVersionAsync());
+                Task.Run(async () =>
+                {
+                    try
+                    {
+                        await CheckCurrentAppVersionAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        _analytics.TrackException(e);
+                    }
+                });
             }
             catch (Exception e){
                 _analytics.TrackException(e);

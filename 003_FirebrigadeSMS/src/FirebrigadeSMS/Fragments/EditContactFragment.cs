@@ -101,7 +101,6 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
             }
             finally {
                 bAdd.Enabled = true;
-                DialogHelper.ShowToastMessage(activity, Resource.String.data_saved);
             }
         };
 
@@ -299,6 +298,7 @@ public class EditContactFragment : AndroidX.Fragment.App.Fragment {
                 await messageBus.InvokeAsync(addCommand);
             }
 
+            DialogHelper.ShowToastMessage(activity, Resource.String.data_saved);
             activity.OnBackPressed();
         }
         catch (Exception ex) {

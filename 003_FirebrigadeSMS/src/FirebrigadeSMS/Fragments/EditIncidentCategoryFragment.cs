@@ -77,12 +77,14 @@ public class EditIncidentCategoryFragment : Fragment
             bAdd.Enabled = false;
             try
             {
-                SaveIncidentCategory();
+                if (SaveIncidentCategory())
+                {
+                    DialogHelper.ShowToastMessage(_activity, Resource.String.message_saved, ToastLength.Short);
+                }
             }
             finally
             {
                 bAdd.Enabled = true;
-                DialogHelper.ShowToastMessage(_activity, Resource.String.message_saved, ToastLength.Short);
             }
         };
         bPickColor.Click += (a, b) => ShowColorPicker();
@@ -130,7 +132,8 @@ public class EditIncidentCategoryFragment : Fragment
         tilCatKeyFilter.Error = string.Empty;
     }
 
-    private void SaveIncidentCategory(bool redirect = true)
+    // True when the category was saved.
+    private bool SaveIncidentCategory(bool redirect = true)
     {
         try
         {
@@ -140,13 +143,13 @@ public class EditIncidentCategoryFragment : Fragment
             if (string.IsNullOrEmpty(categoryName))
             {
                 DialogHelper.ShowToastMessage(_activity, Resource.String.toast_incident_cat_name_is_empty, ToastLength.Short);
-                return;
+                return false;
             }
             if (string.IsNullOrEmpty(categoryKeyFilter))
             {
                 DialogHelper.ShowToastMessage(_activity, Resource.String.toast_incidnet_cat_key_filter_is_empty,
                     ToastLength.Short);
-                return;
+                return false;
             }
 
             bool createNew = false;
@@ -160,12 +163,12 @@ public class EditIncidentCategoryFragment : Fragment
             if (allCategories.Any(c => c.Id != incidentCategoryToEdit.Id && c.Name == categoryName))
             {
                 DialogHelper.ShowToastMessage(_activity, Resource.String.toast_incidnet_cat_name_is_occupied, ToastLength.Short);
-                return;
+                return false;
             }
             if (allCategories.Any(c => c.Id != incidentCategoryToEdit.Id && c.KeyFiletr == categoryKeyFilter))
             {
                 DialogHelper.ShowToastMessage(_activity, Resource.String.toast_incidnet_cat_key_filter_is_occupied, ToastLength.Short);
-                return;
+                return false;
             }
 
             incidentCategoryToEdit.Name = categoryName;
@@ -183,6 +186,8 @@ public class EditIncidentCategoryFragment : Fragment
             {
                 _activity.OnBackPressed();
             }
+
+            return true;
         }
         catch (Exception ex)
         {
@@ -236,7 +241,11 @@ public class EditIncidentCategoryFragment : Fragment
                 return;
             }
 
-            SaveIncidentCategory(false);
+            if (!SaveIncidentCategory(false))
+            {
+                return;
+            }
+
             await _activeAlarmService!.TryToOpenAlertActivityWithRetryAsync(
                 RequireContext(),
                 nameof(EditIncidentCategoryFragment),

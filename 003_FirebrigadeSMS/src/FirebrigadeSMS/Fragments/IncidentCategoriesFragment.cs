@@ -57,7 +57,6 @@ public class IncidentCategoriesFragment : Fragment
             finally
             {
                 ibImportCategories.Enabled = true;
-                DialogHelper.ShowToastMessage(_activity, Resource.String.message_saved, ToastLength.Short);
             }
         };
 

@@ -122,6 +122,6 @@ public class PhoneListFragment : Fragment
         }
         _activity.ShowBackButton(true);
         _activity.ReplaceSecondaryFragment(fragment);
-        _activity.AddToTheHistoryStack(ApplicationScreens.EditIncidentCategory);
+        _activity.AddToTheHistoryStack(ApplicationScreens.EditContsctForm);
     }
 }

@@ -153,8 +153,8 @@ namespace FirebrigadeSMS.Helpers
                 }
 
                 // Check for filters - if one of the filter matched then SMS is accepted
-                var monitoredStartWithFilters = !string.IsNullOrEmpty(monitoredNumber.FilterStart) ? monitoredNumber.FilterStart.Split(';') : Array.Empty<string>();
-                var monitoredContainsFilters = !string.IsNullOrEmpty(monitoredNumber.FilterContains) ? monitoredNumber.FilterContains.Split(';') : Array.Empty<string>();
+                var monitoredStartWithFilters = !string.IsNullOrEmpty(monitoredNumber.FilterStart) ? monitoredNumber.FilterStart.Split(';', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries) : Array.Empty<string>();
+                var monitoredContainsFilters = !string.IsNullOrEmpty(monitoredNumber.FilterContains) ? monitoredNumber.FilterContains.Split(';', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries) : Array.Empty<string>();
 
                 // 3. The number has filters , try match the filters
                 if (monitoredStartWithFilters.Any() || monitoredContainsFilters.Any())
@@ -293,7 +293,7 @@ namespace FirebrigadeSMS.Helpers
             }
 
             var filters = preferencesStore.GetValue(preferenceKey, string.Empty);
-            return !string.IsNullOrEmpty(filters) ? filters.Split(';').ToList() : new List<string>();
+            return !string.IsNullOrEmpty(filters) ? filters.Split(';', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList() : new List<string>();
         }
 
         private static bool ApplyStartWithFilter(IEnumerable<string> filters, string message)

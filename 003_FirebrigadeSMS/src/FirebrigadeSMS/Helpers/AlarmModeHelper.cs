@@ -58,14 +58,15 @@ namespace FirebrigadeSMS.Helpers
 
         public static (int hours, int minutes) ParseTimeString(Context ctx, string timeString)
         {
+            // A time saved under the other clock format (the user switched it since) is read too.
             DateTime dateTime;
             if (GetUserTimeFormat(ctx))// time sys format
             {
-                dateTime = DateTime.ParseExact(timeString, "HH:mm", null);
+                dateTime = DateTime.ParseExact(timeString, new[] { "HH:mm", "hh:mm tt" }, null, System.Globalization.DateTimeStyles.None);
             }
             else
             {
-                dateTime = DateTime.ParseExact(timeString, "hh:mm tt", null);
+                dateTime = DateTime.ParseExact(timeString, new[] { "hh:mm tt", "HH:mm" }, null, System.Globalization.DateTimeStyles.None);
             }
             return (dateTime.Hour, dateTime.Minute);
         }

@@ -19,5 +19,6 @@ public class CategoriesImportResultListener : Java.Lang.Object, IFragmentResultL
     public void OnFragmentResult(string requestKey, Android.OS.Bundle result)
     {
         _fragment.LoadIncidentCategoryListWithLoader();
+        Firebrigade.Core.Helpers.DialogHelper.ShowToastMessage(_fragment.RequireContext(), Resource.String.message_saved, Android.Widget.ToastLength.Short);
     }
 }

@@ -35,7 +35,8 @@ public class BackgroundJobManager : IBackgroundJobManager
             if (_preferenceStore.GetValue("PrefsDisableAutoLogSending", false))
                 return;
             _logCts = new CancellationTokenSource();
-            _ = Task.Run(() => RunLogDispatchAsync(_logCts.Token));
+            var token = _logCts.Token;
+            _ = Task.Run(() => RunLogDispatchAsync(token));
         }
     }
 
@@ -57,7 +58,8 @@ public class BackgroundJobManager : IBackgroundJobManager
             if (_preferenceStore.GetValue("PrefsDisablePeriodicAutoAppVersionCheck", false))
                 return;
             _versionCts = new CancellationTokenSource();
-            _ = Task.Run(() => RunVersionCheckAsync(_versionCts.Token));
+            var token = _versionCts.Token;
+            _ = Task.Run(() => RunVersionCheckAsync(token));
         }
     }
 
@@ -104,6 +106,8 @@ public class BackgroundJobManager : IBackgroundJobManager
             catch (Exception ex)
             {
                 analytics.TrackException(ex);
+                // A failed dispatch waits its hour too, rather than retrying at once.
+                await Task.Delay(TimeSpan.FromHours(1), token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
         }
     }
@@ -126,6 +130,8 @@ public class BackgroundJobManager : IBackgroundJobManager
             catch (Exception ex)
             {
                 analytics.TrackException(ex);
+                // A failed check waits its day too, rather than retrying at once.
+                await Task.Delay(TimeSpan.FromDays(1), token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
         }
     }

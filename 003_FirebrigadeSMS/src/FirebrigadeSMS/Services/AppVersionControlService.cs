@@ -51,7 +51,7 @@ namespace FirebrigadeSMS.Services
 
                 return versionInfo.lastVersionCode;
             }
-            catch (TaskCanceledException ex) when (!ex.CancellationToken.IsCancellationRequested)
+            catch (TaskCanceledException ex) when (ex.CancellationToken.IsCancellationRequested)
             {
                 _analytics.TrackException(new Exception($"Request timeout exceeded ({timeout}s)", ex));
                 return null;

@@ -50,31 +50,33 @@ namespace FirebrigadeSMS.Services
                         }
                     });
 
+                    // Both steps decide on the UI thread, one after the other: the hide sees a show that came first,
+                    // and a show that comes after the work completed doesn't happen.
                     Task.Delay(MinLoaderDelayMs)
                         .ContinueWith(_ =>
                         {
-                            if (!workCompleted.Task.IsCompleted)
+                            activity.RunOnUiThread(() =>
                             {
-                                loaderShown = true;
-                                activity.RunOnUiThread(() =>
+                                if (!workCompleted.Task.IsCompleted)
                                 {
+                                    loaderShown = true;
                                     overlay.Visibility = ViewStates.Visible;
                                     overlay.RequestLayout();
                                     overlay.Invalidate();
-                                });
-                            }
+                                }
+                            });
                         });
 
                     workCompleted.Task.ContinueWith(_ =>
                     {
-                        if (loaderShown)
+                        activity.RunOnUiThread(() =>
                         {
-                            activity.RunOnUiThread(() =>
+                            if (loaderShown)
                             {
                                 overlay.Visibility = ViewStates.Gone;
                                 overlay.Invalidate();
-                            });
-                        }
+                            }
+                        });
                     });
                 });
             }

@@ -119,7 +119,7 @@ public class StationLocationDialogFragment : DialogFragment, IOnMapReadyCallback
 
     private void DisplayAlertRange(LatLng centerLocation)
     {
-        if (_map != null && _initialLocation != null && _alertRange.HasValue)
+        if (_map != null && _alertRange.HasValue)
         {
             var circleOptions = new CircleOptions()
                 .InvokeCenter(centerLocation)

@@ -89,11 +89,19 @@ public class FlashlightManager : IFlashlightManager
 
             _handler?.PostDelayed(() =>
             {
-                // Turn both off
-                if (_backCameraId != null) _cameraManager.SetTorchMode(_backCameraId, false);
-                if (_frontCameraId != null) _cameraManager.SetTorchMode(_frontCameraId, false);
+                try
+                {
+                    // Turn both off
+                    if (_backCameraId != null) _cameraManager.SetTorchMode(_backCameraId, false);
+                    if (_frontCameraId != null) _cameraManager.SetTorchMode(_frontCameraId, false);
 
-                _handler?.PostDelayed(() => FlashAction(), 500); // 500ms off
+                    _handler?.PostDelayed(() => FlashAction(), 500); // 500ms off
+                }
+                catch (Exception ex)
+                {
+                    _analytics.TrackException(ex, memberName: nameof(FlashAction));
+                    StopFlashing();
+                }
             }, 200); // 200ms on
         }
         catch (Exception ex)

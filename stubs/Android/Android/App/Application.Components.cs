@@ -6,6 +6,7 @@ namespace Android.App
         readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new();
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => _lifecycleCallbacks.Add(callback);
+        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => _lifecycleCallbacks.Remove(callback);
 
         internal static void Dispatch(Action<IActivityLifecycleCallbacks> call)
         {

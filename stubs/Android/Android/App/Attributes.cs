@@ -49,6 +49,7 @@ namespace Android.Content
     public sealed partial class BroadcastReceiverAttribute : System.Attribute
     {
         public string? Label { get; set; }
+        public string? Permission { get; set; }
         public bool Enabled { get; set; }
         public bool Exported { get; set; }
     }

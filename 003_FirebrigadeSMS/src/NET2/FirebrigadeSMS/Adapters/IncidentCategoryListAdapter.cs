@@ -70,12 +70,12 @@ public class IncidentCategoryListAdapter : BaseAdapter
         else
         {
             var newData = new List<IncidentCategory>();
-            for (var i = 0; i < items.Count; i++)
+            for (var i = 0; i < offset && i < data.Count; i++)
             {
                 newData.Add(data[i]);
-                newData.AddRange(items);
-                data = newData;
             }
+            newData.AddRange(items);
+            data = newData;
         }
     }
 
@@ -115,7 +115,6 @@ public class IncidentCategoryListAdapter : BaseAdapter
                 finally
                 {
                     deleteIncidentCategory.Enabled = true;
-                    DialogHelper.ShowToastMessage(_mainActivity, Resource.String.message_operation_done, ToastLength.Short);
                 }
             };
 
@@ -146,6 +145,7 @@ public class IncidentCategoryListAdapter : BaseAdapter
             {
                 data.RemoveAt(pos);
                 NotifyDataSetChanged();
+                DialogHelper.ShowToastMessage(_mainActivity, Resource.String.message_operation_done, ToastLength.Short);
             });
         }
         catch (System.Exception ex)

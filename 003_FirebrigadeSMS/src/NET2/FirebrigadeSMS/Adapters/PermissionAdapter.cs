@@ -42,7 +42,8 @@ public class PermissionAdapter : RecyclerView.Adapter
             permissionViewHolder.PermissionStatus.SetImageResource(isGranted ? Resource.Drawable.verified : Resource.Drawable.validation);
             permissionViewHolder.PermissionStatus.SetColorFilter(new Android.Graphics.Color(AndroidX.Core.Content.ContextCompat.GetColor(validContext, isGranted ? Resource.Color.green : Resource.Color.red)));
 
-            permissionViewHolder.ItemView.Click += (sender, e) =>
+            permissionViewHolder.ItemView.Click -= permissionViewHolder.ItemClick;
+            permissionViewHolder.ItemClick = (sender, e) =>
             {
                 if (!isGranted)
                 {
@@ -53,6 +54,7 @@ public class PermissionAdapter : RecyclerView.Adapter
                 permission.IsGranted = PermissionHelper.HasPermission(_context, permission.Permission);
                 _activity.RunOnUiThread(() => NotifyItemChanged(position));
             };
+            permissionViewHolder.ItemView.Click += permissionViewHolder.ItemClick;
         }
     }
 

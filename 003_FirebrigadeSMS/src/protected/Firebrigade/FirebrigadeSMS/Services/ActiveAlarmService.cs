@@ -89,12 +89,13 @@ public class ActiveAlarmService : IActiveAlarmService
 
     public async Task TryToOpenAlertActivityAsync(Context ctx, string alarmIniciator, string? phoneNumber, string alertMessage)
     {
+        long alertId = 0;
         try
         {
             var validContext = ctx.GetRequiredValueOfType<Context>(nameof(ctx));
 
             var command = new AddAlarmCommand(phoneNumber, alertMessage);
-            var alertId = await _messageBus.InvokeAsync<long>(command);
+            alertId = await _messageBus.InvokeAsync<long>(command);
             _analytics.PublishInfo(
                 "alarm.trigger.received",
                 new { alertId, iniciator = alarmIniciator });
@@ -199,7 +200,11 @@ public class ActiveAlarmService : IActiveAlarmService
         catch (Exception e)
         {
             _analytics.TrackException(e);
-            throw;
+            // Once the alarm record exists, a retry would add another one and restart the alarm under a new id.
+            if (alertId == 0)
+            {
+                throw;
+            }
         }
     }
 
