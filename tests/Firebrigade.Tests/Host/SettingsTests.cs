@@ -150,7 +150,9 @@ public class SettingsTests : SettingsHostTest
         Open("b_alarm_sound_section_alarm_sound_settings");
         Line(Run("tap rb_ring_4", "tap ib_play_alarm"), "device: sound bell playing");
         Line(Run("tap ib_play_alarm"), "device: sound stopped");
-        Line(Run("tap ib_play_alarm", "tap ll_tab_1"), "device: sound stopped");
+        var left = Run("tap ib_play_alarm", "tap ll_tab_1");
+        Line(left, "device: sound stopped");
+        Assert.Equal("device: volume music 5/15", left.Last(l => l.StartsWith("device: volume music")));
         Line(Alert("zvon"), "device: sound bell_low_volume playing");
 
         Run("tap ib_close");

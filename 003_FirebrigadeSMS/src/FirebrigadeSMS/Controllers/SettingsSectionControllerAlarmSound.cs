@@ -427,6 +427,12 @@ namespace FirebrigadeSMS.App.Android.Controllers
                 mPlayer = null;
                 isAlarmPlaying = false;
                 ibPlayRing?.SetImageResource(Resource.Mipmap.ic_play_button);
+
+                // Leaving the settings gives back the ringer mode and volume the preview changed, as its stop button does.
+                var audioManager = _activity.GetSystemService(Context.AudioService).GetRequiredValueOfType<AudioManager>("_activity.GetSystemService(Context.AudioService)");
+                if (PermissionHelper.HasDoNotDisturbPermission(_context))
+                    audioManager.RingerMode = aRingMode;
+                audioManager.SetStreamVolume(Stream.Music, aStreamMode, 0);
             }
         }
     }
