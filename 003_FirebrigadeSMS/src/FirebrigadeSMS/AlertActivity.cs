@@ -361,10 +361,7 @@ public class AlertActivity : Activity
         try
         {
             StopDistanceUpdate();
-            if (_autoCloseAction != null)
-            {
-                _autoCloseHandler?.RemoveCallbacks(_autoCloseAction);
-            }
+            _autoCloseHandler?.RemoveCallbacks(_autoCloseAction!);
 
             activeAlarmService.StopActiveAlarm("Close alert dialog. OnDestroy method.");
 

@@ -278,7 +278,7 @@ namespace AndroidStandIn
         public static void ReceiveSms(string from, string text)
         {
             var ascii = text.All(char.IsAscii);
-            var size = text.Length <= (ascii ? 160 : 70) ? System.Math.Max(1, text.Length) : ascii ? 153 : 67;
+            var size = text.Length <= (ascii ? 160 : 70) ? text.Length : ascii ? 153 : 67;
             var intent = new Intent(Telephony.Sms.Intents.SmsReceivedAction);
             intent.ExtrasStore.Put("pdus", text.Length == 0 ? new[] { new Android.Telephony.SmsMessage(from, text) }
                 : text.Chunk(size).Select(part => new Android.Telephony.SmsMessage(from, new string(part))).ToArray());

@@ -366,9 +366,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
                 {
                     mPlayer?.Release();
                     mPlayer = null;
-                    if (PermissionHelper.HasDoNotDisturbPermission(_context))
-                        audioManager!.RingerMode = aRingMode;
-                    audioManager!.SetStreamVolume(Stream.Music, aStreamMode, 0);
+                    RestoreRingerModeAndVolume(audioManager!);
                 }
             }
         }
@@ -429,11 +427,16 @@ namespace FirebrigadeSMS.App.Android.Controllers
                 ibPlayRing?.SetImageResource(Resource.Mipmap.ic_play_button);
 
                 // Leaving the settings gives back the ringer mode and volume the preview changed, as its stop button does.
-                var audioManager = _activity.GetSystemService(Context.AudioService).GetRequiredValueOfType<AudioManager>("_activity.GetSystemService(Context.AudioService)");
-                if (PermissionHelper.HasDoNotDisturbPermission(_context))
-                    audioManager.RingerMode = aRingMode;
-                audioManager.SetStreamVolume(Stream.Music, aStreamMode, 0);
+                RestoreRingerModeAndVolume(_activity.GetSystemService(Context.AudioService).GetRequiredValueOfType<AudioManager>("_activity.GetSystemService(Context.AudioService)"));
             }
+        }
+
+        // The ringer mode (where Do Not Disturb access allows) and music volume the phone had before the preview.
+        private void RestoreRingerModeAndVolume(AudioManager audioManager)
+        {
+            if (PermissionHelper.HasDoNotDisturbPermission(_context))
+                audioManager.RingerMode = aRingMode;
+            audioManager.SetStreamVolume(Stream.Music, aStreamMode, 0);
         }
     }
 }
