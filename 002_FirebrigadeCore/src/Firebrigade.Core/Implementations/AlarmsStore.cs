@@ -56,11 +56,11 @@ namespace Firebrigade.Core.Implementations
 			{
 				return DbRetryHelper.ExecuteWithRetry(() =>
 				{
-					using var c = _dbHelper.GetDB();
+					using var db = _dbHelper.GetDB();
 					var query = "SELECT * FROM alarms ORDER BY id DESC";
 					if (limit > 0)
 						query += $" LIMIT {limit}";
-					return c.Query<AlarmRecord>(query);
+					return db.Query<AlarmRecord>(query);
 				});
 			}
 		}
@@ -103,8 +103,8 @@ namespace Firebrigade.Core.Implementations
 			{
 				return DbRetryHelper.ExecuteWithRetry(() =>
 				{
-					using var c = _dbHelper.GetDB();
-					return c.Find<AlarmRecord>(id);
+					using var db = _dbHelper.GetDB();
+					return db.Find<AlarmRecord>(id);
 				});
 			}
 		}
@@ -138,8 +138,8 @@ namespace Firebrigade.Core.Implementations
 			{
 				return DbRetryHelper.ExecuteWithRetry(() =>
 				{
-					using var c = _dbHelper.GetDB();
-					var reactions = c.Table<AlarmRecord>()
+					using var db = _dbHelper.GetDB();
+					var reactions = db.Table<AlarmRecord>()
 					.Select(x => x.Reaction).ToList();
 
 					var statistic = new AlertReactionStatistic();
