@@ -285,12 +285,12 @@ namespace Firebrigade.Core.Implementations
 
 		public async Task SetAlertReactionTimeAsync(long alertId)
 		{
-			await SetTimestampIfMissingAsync(alertId, "reactionDate").ConfigureAwait(false);
+			await SetTimestampIfMissingAsync(alertId, DatabaseHelper.AlarmRecord.ReactionDate).ConfigureAwait(false);
 		}
 
 		public async Task SetReachedStationTimeAsync(long alertId)
 		{
-			await SetTimestampIfMissingAsync(alertId, "reachedStationDate").ConfigureAwait(false);
+			await SetTimestampIfMissingAsync(alertId, DatabaseHelper.AlarmRecord.ReachedStation).ConfigureAwait(false);
 		}
 
 		public async Task<AlertReactionStatistic> GetReactionStatisticAsync()
