@@ -1,10 +1,10 @@
 using Android.Content;
 using Android.Graphics;
 using SQLite;
-using T = Android.Database.Sqlite;
+using AndroidSqlite = Android.Database.Sqlite;
 namespace Firebrigade.Core
 {
-    public class SQLiteHelper : T.SQLiteOpenHelper
+    public class SQLiteHelper : AndroidSqlite.SQLiteOpenHelper
     {
         const string DATABASE_NAME = "firebrigade_dbx.db";
         const int DATABASE_VERSION = 19;
@@ -50,7 +50,7 @@ namespace Firebrigade.Core
         }
         public void InitializeDatabase()
         {
-            var db = Helpers.Guard.GetRequiredValueOfType<T.SQLiteDatabase>(WritableDatabase);
+            var db = Helpers.Guard.GetRequiredValueOfType<AndroidSqlite.SQLiteDatabase>(WritableDatabase);
             db.Close();
         }
 
@@ -61,9 +61,9 @@ namespace Firebrigade.Core
 
 
 
-        public override void OnCreate(T.SQLiteDatabase? dtbs)
+        public override void OnCreate(AndroidSqlite.SQLiteDatabase? dtbs)
         {
-            dtbs = Helpers.Guard.GetRequiredValueOfType<T.SQLiteDatabase>(dtbs);
+            dtbs = Helpers.Guard.GetRequiredValueOfType<AndroidSqlite.SQLiteDatabase>(dtbs);
             dtbs.ExecSQL(CMD_CT_PHONE_NUMBERS);
             dtbs.ExecSQL(CMD_CT_ALARMS);
             dtbs.ExecSQL(CMD_CT_ALARM_FILES);
@@ -72,9 +72,9 @@ namespace Firebrigade.Core
             dtbs.ExecSQL(CMD_CREATE_LOG_DISPATCH_INDEX);
         }
 
-        public override void OnUpgrade(T.SQLiteDatabase? dtbs, int oldVersion, int newVersion)
+        public override void OnUpgrade(AndroidSqlite.SQLiteDatabase? dtbs, int oldVersion, int newVersion)
         {
-            dtbs = Helpers.Guard.GetRequiredValueOfType<T.SQLiteDatabase>(dtbs);
+            dtbs = Helpers.Guard.GetRequiredValueOfType<AndroidSqlite.SQLiteDatabase>(dtbs);
             Android.Util.Log.Info("DB Migration", $"Migrating DB from version {oldVersion} to {newVersion}");
             OnCreate(dtbs);
             if (oldVersion < newVersion) // Ensure migration logic runs only when needed
@@ -87,7 +87,7 @@ namespace Firebrigade.Core
             }
         }
 
-        void UpdateIncidentCategoriesAddCategoriId(T.SQLiteDatabase dtbs)
+        void UpdateIncidentCategoriesAddCategoriId(AndroidSqlite.SQLiteDatabase dtbs)
         {
             var cursor = Helpers.Guard.GetRequiredValueOfType<Android.Database.ICursor>(
                 dtbs.RawQuery("PRAGMA table_info(incident_categories)", null));
@@ -130,7 +130,7 @@ namespace Firebrigade.Core
         /// Adds category_name and category_key columns to the alarms table if they don't already exist.
         /// Safe to call on every migration – uses PRAGMA table_info to check before altering.
         /// </summary>
-        void UpdateAlarmsAddCategoryColumns(T.SQLiteDatabase dtbs)
+        void UpdateAlarmsAddCategoryColumns(AndroidSqlite.SQLiteDatabase dtbs)
         {
             var cursor = Helpers.Guard.GetRequiredValueOfType<Android.Database.ICursor>(
                 dtbs.RawQuery("PRAGMA table_info(alarms)", null));
@@ -157,7 +157,7 @@ namespace Firebrigade.Core
             }
         }
 
-        void UpdateAlarmsAddReactionColumn(T.SQLiteDatabase dtbs)
+        void UpdateAlarmsAddReactionColumn(AndroidSqlite.SQLiteDatabase dtbs)
         {
             var cursor = Helpers.Guard.GetRequiredValueOfType<Android.Database.ICursor>(
                 dtbs.RawQuery("PRAGMA table_info(alarms)", null));
@@ -177,7 +177,7 @@ namespace Firebrigade.Core
             }
         }
 
-        void UpdateAlarmsReactionDateColumns(T.SQLiteDatabase dtbs)
+        void UpdateAlarmsReactionDateColumns(AndroidSqlite.SQLiteDatabase dtbs)
         {
             var cursor = Helpers.Guard.GetRequiredValueOfType<Android.Database.ICursor>(
                 dtbs.RawQuery("PRAGMA table_info(alarms)", null));
@@ -203,7 +203,7 @@ namespace Firebrigade.Core
             }
         }
 
-        void UpdatePhoneNumbersAddActivateAlertColumn(T.SQLiteDatabase dtbs)
+        void UpdatePhoneNumbersAddActivateAlertColumn(AndroidSqlite.SQLiteDatabase dtbs)
         {
             var cursor = Helpers.Guard.GetRequiredValueOfType<Android.Database.ICursor>(
                 dtbs.RawQuery("PRAGMA table_info(phone_numbers)", null));
