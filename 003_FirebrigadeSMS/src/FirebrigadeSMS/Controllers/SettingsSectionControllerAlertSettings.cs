@@ -275,7 +275,7 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
     private int GetBaseAlarmModeVolume()
     {
-        return this._preferences.GetValue("baseAlarmModeVolume", 100);
+        return this._preferences.GetValue("baseAlarmModeVolume", AlarmHelper.BaseAlarmModeVolume);
     }
 
     private void OpenCustomAlarmModeFromTimeModal()
@@ -418,7 +418,7 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
     private int GetCustomAlarmModeVolume()
     {
-        return this._preferences.GetValue("customAlarmModeVolume", 50);
+        return this._preferences.GetValue("customAlarmModeVolume", AlarmHelper.CustomAlarmModeVolume);
     }
 
     private void AlarmStopNumberPicker()
@@ -463,7 +463,7 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
     private int GetAlarmStop()
     {
-        return this._preferences.GetValue("alarm_stop", 2);
+        return this._preferences.GetValue("alarm_stop", AlarmHelper.DefaultAlarmStopTime);
     }
 
     private void AlarmScreenAutoCloseNumberPicker()
@@ -508,6 +508,6 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
     private int GetAlarmScreenAutoClose()
     {
-        return this._preferences.GetValue("PrefsAlertScreenAutoClose", 5);
+        return this._preferences.GetValue("PrefsAlertScreenAutoClose", AlarmHelper.DefaultAlarmScreenAutoCloseTime);
     }
 }

@@ -154,7 +154,7 @@ public class SettingsSectionControllerLocationAlert : BaseSettingsSectionControl
 
     private int GetAlarmMaxDirection()
     {
-        return _preferences.GetValue<int>("PrefsAlertMaxDirection", 15);
+        return _preferences.GetValue<int>("PrefsAlertMaxDirection", AlarmHelper.DefaultAlarmMaxDirection);
     }
 
     private void SetAlarmMaxDirection(int km)
