@@ -207,9 +207,9 @@ namespace FirebrigadeSMS.App.Android.Controllers
                         continue;
 
                     rbAlarm.Text = alarmItem.Name;
-                    rbAlarm.Tag = alarmItem.Id + 7; // Offset for static alarms
+                    rbAlarm.Tag = alarmItem.Id + AlarmHelper.NumberOfDefaultAlarmSong; // Offset for static alarms
 
-                    rbAlarm.Click += (s, e) => SetRingAlarm(alarmItem.Id + 7);
+                    rbAlarm.Click += (s, e) => SetRingAlarm(alarmItem.Id + AlarmHelper.NumberOfDefaultAlarmSong);
                     ibDelete.Click += (s, e) => DeleteAlarmFile(alarmItem.Id);
                     
                     alarmRadioButtons.Add(rbAlarm);
@@ -219,9 +219,9 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
             var selectedRingtone = _preferences.GetSavedAlarm();
 
-            if (selectedRingtone > 7)
+            if (selectedRingtone > AlarmHelper.NumberOfDefaultAlarmSong)
             {
-                var selectedAlarm = _alarmFilesStore.Get(selectedRingtone - 7);
+                var selectedAlarm = _alarmFilesStore.Get(selectedRingtone - AlarmHelper.NumberOfDefaultAlarmSong);
                 
                 if (selectedAlarm is null)
                 {
@@ -311,7 +311,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
                     long selectedRingtone = _preferences.GetSavedAlarm();
 
-                    if (selectedRingtone < 7)
+                    if (selectedRingtone < AlarmHelper.NumberOfDefaultAlarmSong)
                     {
                         int alarmResId = (AppAlarmSound)(int)selectedRingtone switch
                         {
@@ -329,7 +329,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
                     }
                     else
                     {
-                        var customAlarm = _alarmFilesStore.Get(selectedRingtone - 7);
+                        var customAlarm = _alarmFilesStore.Get(selectedRingtone - AlarmHelper.NumberOfDefaultAlarmSong);
 
                         var uri = customAlarm != null
                             ? Uri.Parse(customAlarm.FilePath)
