@@ -32,7 +32,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
         private bool isAlarmPlaying = false;
         private RingerMode aRingMode;
-        private int aStreamMode;
+        private int aStreamVolume;
 
         private readonly List<RadioButton> alarmRadioButtons = [];
 
@@ -292,14 +292,14 @@ namespace FirebrigadeSMS.App.Android.Controllers
                     else
                         DialogHelper.ShowToastMessage(_activity, _activity.GetString(Resource.String.setup_alarm_mode_silent_error), ToastLength.Long);
 
-                    audioManager.SetStreamVolume(Stream.Music, aStreamMode, 0);
+                    audioManager.SetStreamVolume(Stream.Music, aStreamVolume, 0);
                 }
                 else
                 {
                     int alarmVolumeValue = AlarmModeHelper.GetVolumeValue(_context, _preferences);
 
                     aRingMode = audioManager.RingerMode;
-                    aStreamMode = audioManager.GetStreamVolume(Stream.Music);
+                    aStreamVolume = audioManager.GetStreamVolume(Stream.Music);
                     audioChanged = true;
 
                     if (PermissionHelper.HasDoNotDisturbPermission(_context))
@@ -436,7 +436,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
         {
             if (PermissionHelper.HasDoNotDisturbPermission(_context))
                 audioManager.RingerMode = aRingMode;
-            audioManager.SetStreamVolume(Stream.Music, aStreamMode, 0);
+            audioManager.SetStreamVolume(Stream.Music, aStreamVolume, 0);
         }
     }
 }
