@@ -148,8 +148,8 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
                 _alarmFilesStore.Set(alarmFile);
 
-                var m2 = string.Format(_context.GetString(Resource.String.local_file_used), fileName);
-                DialogHelper.ShowToastMessage(_context, m2);
+                var fileUsedMessage = string.Format(_context.GetString(Resource.String.local_file_used), fileName);
+                DialogHelper.ShowToastMessage(_context, fileUsedMessage);
                 LoadAvailableAlarms();
             }
             catch (Exception ex)
