@@ -313,7 +313,7 @@ namespace FirebrigadeSMS.App.Android.Controllers
 
                     if (selectedRingtone < AlarmHelper.NumberOfDefaultAlarmSong)
                     {
-                        int alarmResId = (AppAlarmSound)(int)selectedRingtone switch
+                        int alarmResId = (AppAlarmSound)selectedRingtone switch
                         {
                             AppAlarmSound.GeneralRotatingSiren => Resource.Raw.basic_rotation,
                             AppAlarmSound.AudibleWarningDevice => Resource.Raw.acoustic_warning_device,
