@@ -282,7 +282,7 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
     {
         try
         {
-            var numberPickerFragment = new TimePickerFragment
+            var timePickerFragment = new TimePickerFragment
             {
                 CurrentContext = this._context,
                 PickerDescription = this._context.GetString(Resource.String.alert_settings_custom_alarm_mode_from),
@@ -295,9 +295,9 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
             (var initHour, var initMinutes) = AlarmModeHelper.ParseTimeString(this._context,
                 this.GetCustomAlarmModeFromTimeValue());
-            numberPickerFragment.SetInitTime(initHour, initMinutes);
+            timePickerFragment.SetInitTime(initHour, initMinutes);
 
-            numberPickerFragment.Show(this._activity.SupportFragmentManager, "TimePicker");
+            timePickerFragment.Show(this._activity.SupportFragmentManager, "TimePicker");
         }
         catch (Exception e)
         {
@@ -334,7 +334,7 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
     {
         try
         {
-            var numberPickerFragment = new TimePickerFragment
+            var timePickerFragment = new TimePickerFragment
             {
                 CurrentContext = this._context,
                 PickerDescription = this._context.GetString(Resource.String.alert_settings_custom_alarm_mode_to),
@@ -347,9 +347,9 @@ public class SettingsSectionControllerAlertSettings : BaseSettingsSectionControl
 
             (var initHour, var initMinutes) = AlarmModeHelper.ParseTimeString(this._context,
                 this.GetCustomAlarmModeToTimeValue());
-            numberPickerFragment.SetInitTime(initHour, initMinutes);
+            timePickerFragment.SetInitTime(initHour, initMinutes);
 
-            numberPickerFragment.Show(this._activity.SupportFragmentManager, "TimePicker");
+            timePickerFragment.Show(this._activity.SupportFragmentManager, "TimePicker");
         }
         catch (Exception e)
         {
