@@ -235,14 +235,14 @@ public class SettingsSectionControllerGeneral : BaseSettingsSectionController
         return _preferences.GetValue<string>("client_email", string.Empty);
     }
 
-    private void SetClientEmail(string newClientName)
+    private void SetClientEmail(string newClientEmail)
     {
-        _preferences.SetValue("client_email", newClientName);
+        _preferences.SetValue("client_email", newClientEmail);
         UpdateClientTextBtnText();
 
-        if (!string.IsNullOrEmpty(newClientName))
+        if (!string.IsNullOrEmpty(newClientEmail))
         {
-            _analytics.TrackEvent("SetClientEmail", "AppMetadata", newClientName);
+            _analytics.TrackEvent("SetClientEmail", "AppMetadata", newClientEmail);
         }
     }
 
