@@ -112,10 +112,10 @@ public class SettingsSectionControllerAppUpdates : BaseSettingsSectionController
         var availableVersion = await this._appVersionControlService.GetAvailableAppVersionAsync(this._context,
                                                         timeout: 10);
 
-        _activity.RunOnUiThread(() => CheckCurrentAppVersionAsync(availableVersion));
+        _activity.RunOnUiThread(() => CheckCurrentAppVersion(availableVersion));
     }
 
-    private void CheckCurrentAppVersionAsync(string availableVersion)
+    private void CheckCurrentAppVersion(string availableVersion)
     {
         // we don't have internet
         if (string.IsNullOrEmpty(availableVersion))
