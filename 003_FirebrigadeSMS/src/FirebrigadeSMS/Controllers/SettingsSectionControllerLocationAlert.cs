@@ -81,14 +81,14 @@ public class SettingsSectionControllerLocationAlert : BaseSettingsSectionControl
         {
             double latitude = _preferences.GetValue<double>("PrefsFirestationLat", double.NaN);
             double longitude = _preferences.GetValue<double>("PrefsFirestationLng", double.NaN);
-            LatLng currentLocation = !double.IsNaN(latitude) && !double.IsNaN(longitude) 
+            LatLng stationLocation = !double.IsNaN(latitude) && !double.IsNaN(longitude) 
                 ? new LatLng(latitude, longitude) 
                 : null;
             
             // Get current alert max direction setting
             int alertMaxDirection = GetAlarmMaxDirection();
             
-            var dialog = new StationLocationDialogFragment(currentLocation, alertMaxDirection);
+            var dialog = new StationLocationDialogFragment(stationLocation, alertMaxDirection);
             dialog.OnLocationSelected += (latLng) =>
             {
                 string text = $"{latLng.Latitude:F5}, {latLng.Longitude:F5}";
