@@ -171,10 +171,9 @@ public class SettingsSectionControllerLocationAlert : BaseSettingsSectionControl
             return;
         }
 
-        var fragmentActivity = Guard.GetRequiredValueOfType<FragmentActivity>(_activity, nameof(_activity));
         var result = await _locationService.GetCurrentLocationInfoAsync();
 
-        fragmentActivity.RunOnUiThread(() =>
+        _activity.RunOnUiThread(() =>
         {
             tvLocationPermissionWarning.Visibility = ViewStates.Gone;
 
