@@ -21,12 +21,11 @@ public static class SettingsSectionFactory
     {
         var section = rootView
             .FindRequiredViewById<ViewGroup>(sectionContainerId);
-        var container = section
+        var header = section
             .FindRequiredViewById<View>(Resource.Id.header_container);
         var stub = section
             .FindRequiredViewById<ViewStub>(stubId);
 
-        var header = container;
         var title = header.FindRequiredViewById<TextView>(Resource.Id.tv_title);
         var arrowLeft = header.FindRequiredViewById<ImageView>(Resource.Id.iv_arrow_left);
         var arrowDown = header.FindRequiredViewById<ImageView>(Resource.Id.iv_arrow_down);
