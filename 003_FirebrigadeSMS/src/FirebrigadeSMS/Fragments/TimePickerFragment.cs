@@ -39,7 +39,7 @@ public class TimePickerFragment : DialogFragment
         bOk = view.FindRequiredViewById<Button>(Resource.Id.b_ok);
         bCancel = view.FindRequiredViewById<Button>(Resource.Id.b_cancel);
 
-        timePicker.SetIs24HourView(Java.Lang.Boolean.ValueOf(AlarmModeHelper.GetUserTimeFormat(CurrentContext)));
+        timePicker.SetIs24HourView(Java.Lang.Boolean.ValueOf(AlarmModeHelper.IsUserTimeFormat24Hour(CurrentContext)));
         timePicker.Hour = initHour;
         timePicker.Minute = initMinute;
         timePickerTextDesc.Text = PickerDescription;
@@ -75,7 +75,7 @@ public class TimePickerFragment : DialogFragment
     {
         DateTime dateTime = new DateTime(1, 1, 1, hour, minute, 0);
 
-        if (AlarmModeHelper.GetUserTimeFormat(CurrentContext))
+        if (AlarmModeHelper.IsUserTimeFormat24Hour(CurrentContext))
         {
             return dateTime.ToString("HH:mm");
         }

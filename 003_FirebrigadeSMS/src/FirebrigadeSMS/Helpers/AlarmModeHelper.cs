@@ -14,19 +14,19 @@ namespace FirebrigadeSMS.Helpers
     [SupportedOSPlatform("android28.0")]
     public static class AlarmModeHelper
     {
-        public static bool GetUserTimeFormat(Context ctx)
+        public static bool IsUserTimeFormat24Hour(Context ctx)
         {
             return DateFormat.Is24HourFormat(ctx);
         }
 
         public static string GetCustomAlarmModeDefaultFromTime(Context ctx)
         {
-            return GetUserTimeFormat(ctx) ? "23:00" : "11:00 PM";
+            return IsUserTimeFormat24Hour(ctx) ? "23:00" : "11:00 PM";
         }
 
         public static string GetCustomAlarmModeDefaultToTime(Context ctx)
         {
-            return GetUserTimeFormat(ctx) ? "06:00" : "06:00 AM";
+            return IsUserTimeFormat24Hour(ctx) ? "06:00" : "06:00 AM";
         }
 
         public static int GetVolumeValue(Context ctx, IPreferenceStore preferences)
@@ -60,7 +60,7 @@ namespace FirebrigadeSMS.Helpers
         {
             // A time saved under the other clock format (the user switched it since) is read too.
             DateTime dateTime;
-            if (GetUserTimeFormat(ctx))// time sys format
+            if (IsUserTimeFormat24Hour(ctx))// time sys format
             {
                 dateTime = DateTime.ParseExact(timeString, new[] { "HH:mm", "hh:mm tt" }, null, System.Globalization.DateTimeStyles.None);
             }
