@@ -139,7 +139,7 @@ public class MainActivity
             _activeAlarmService = scope.GetRequiredService<IActiveAlarmService>();
 
             SupportFragmentManager.SetFragmentResultListener(
-                "base_unit_info_picker_completed",
+                BaseUnitInfoPickerFragment.CompletionRequestKey,
                 this,
                 new UnitInfoPickerResultListener(HandleUnitInfoPickerCompleted));
 
@@ -364,8 +364,8 @@ public class MainActivity
         base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
         var allPermissionsGranted = grantResults.All(p => p == Permission.Granted);
-        if (requestCode is 1001
-            or 1002
+        if (requestCode is PermissionHelper.REQUEST_PERMISSIONS
+            or PermissionHelper.REQUEST_SPECIAL_PERMISSION
             && allPermissionsGranted)
         {
             ShowMainAppNotificationIfNotActive();
@@ -782,7 +782,7 @@ public class MainActivity
             return;
         }
         
-        if (!_appNotificationManager.IsNotificationVisible(72))
+        if (!_appNotificationManager.IsNotificationVisible(NotificationConstants.MainAppNotificationId))
         {
             var serviceIntent = new Intent(this, typeof(ForegroundNotificationService));
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)

@@ -35,7 +35,7 @@ public class SmsProcessingService : Service
     public override StartCommandResult OnStartCommand(Intent? intent, StartCommandFlags flags, int startId)
     {
         StartForeground(
-            1003,
+            NotificationConstants.SmsProcessingNotificationId,
             BuildProcessingNotification());
 
         var phoneNumber = intent?.GetStringExtra(PhoneNumberExtra) ?? string.Empty;

@@ -414,7 +414,7 @@ public class AlertActivity : Activity
     // https://stackoverflow.com/a/76060898/
     private void SetInterruptionFilter(InterruptionFilter filter = InterruptionFilter.All)
     {
-        if ((int)global::Android.OS.Build.VERSION.SdkInt >= 23)
+        if ((int)global::Android.OS.Build.VERSION.SdkInt >= AndroidConstants.ApiAndroid6)
         {
             var notificationManager = Guard.GetRequiredValueOfType<global::Android.App.NotificationManager>(
                 GetSystemService(global::Android.Content.Context.NotificationService), "GetSystemService(Context.NotificationService)");
@@ -442,7 +442,7 @@ public class AlertActivity : Activity
         _alertStateManager.IsOn = false;
         _alertStateManager.IsClosed = true;
         StopDistanceUpdate();
-        _appNotificationManager.CloseAppNotification(1001);
+        _appNotificationManager.CloseAppNotification(NotificationConstants.AlertNotificationId);
 
         if (canOpenMainApp)
         {

@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Runtime.Versioning;
 using Firebrigade.Core.Helpers;
 using Firebrigade.Core.Extensions;
+using FirebrigadeSMS.Helpers;
 
 
 namespace FirebrigadeSMS.App.Android
@@ -48,7 +49,7 @@ namespace FirebrigadeSMS.App.Android
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt < 29)
+                if ((int)Build.VERSION.SdkInt < AndroidConstants.ApiAndroid10)
                 {
                     KeyguardManager manager = (KeyguardManager)context?.GetSystemService(Context.KeyguardService);
                     if (manager == null)
