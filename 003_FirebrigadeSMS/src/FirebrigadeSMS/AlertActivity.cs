@@ -82,7 +82,7 @@ public class AlertActivity : Activity
                     splashIntent.PutExtras(currentExtras);
                 }
 
-                splashIntent.PutExtra("startup_destination", "alert");
+                splashIntent.PutExtra(SplashActivity.DestinationExtra, SplashActivity.AlertDestination);
                 StartActivity(splashIntent);
                 Finish();
                 return;
@@ -253,7 +253,7 @@ public class AlertActivity : Activity
             base.OnNewIntent(intent);
             if (intent == null) return;
 
-            var currentAlarmId = intent.GetLongExtra("AlertRecordId", 0);
+            var currentAlarmId = intent.GetLongExtra(SplashActivity.AlertRecordIdExtra, 0);
             SetupUiAlarm(currentAlarmId);
 
             // Reschedule auto-close timer for duplicate alert intents
@@ -291,7 +291,7 @@ public class AlertActivity : Activity
             var message = Guard.GetRequiredValueOfType<string>(extras.GetString("message"), "extras.GetString(\"message\")");
             var phoneNumber = Guard.GetRequiredValueOfType<string>(extras.GetString("phone"), "extras.GetString(\"phone\")");
             var isNotificationStart = extras.GetString("isNotificationStart");
-            var currentAlarmId = extras.GetLong("AlertRecordId");
+            var currentAlarmId = extras.GetLong(SplashActivity.AlertRecordIdExtra);
 
             _appNotificationManager.ShowPeriodicAlertNotification(currentAlarmId, phoneNumber, message);
 

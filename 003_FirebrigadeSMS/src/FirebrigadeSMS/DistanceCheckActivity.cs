@@ -32,7 +32,7 @@ namespace FirebrigadeSMS.App.Android
             if (!App.IsInitialized)
             {
                 var splashIntent = new Intent(this, typeof(SplashActivity));
-                splashIntent.PutExtra("startup_destination", "distance_check");
+                splashIntent.PutExtra(SplashActivity.DestinationExtra, SplashActivity.DistanceCheckDestination);
                 StartActivity(splashIntent);
                 Finish();
                 return;
