@@ -686,8 +686,7 @@ public class MainActivity
     private bool IsBackButtonOn()
     {
         var currentScreen = (ApplicationScreens)_historyStack.LastOrDefault();
-        var isBackButtonOn = SND_SCREENS.Contains(currentScreen);
-        return isBackButtonOn;
+        return SND_SCREENS.Contains(currentScreen);
     }
 
     private void SelectTabIndicator(ApplicationScreens tab)
@@ -703,14 +702,13 @@ public class MainActivity
     
     public void ShowMainFragment(AndroidX.Fragment.App.Fragment fragment)
     {
-        var sfm = SupportFragmentManager;
         var existingFragment = SupportFragmentManager.FindFragmentById(Resource.Id.f_main_container);
         if (existingFragment != null)
         {
             SupportFragmentManager.BeginTransaction().Remove(existingFragment).Commit();
         }
 
-        var transaction = sfm.BeginTransaction();
+        var transaction = SupportFragmentManager.BeginTransaction();
         transaction.Replace(Resource.Id.f_main_container, fragment);
         transaction.Commit();
         ShowBackButton(false);

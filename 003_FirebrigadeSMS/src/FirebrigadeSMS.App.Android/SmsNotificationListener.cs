@@ -38,9 +38,7 @@ public class SmsNotificationListener : NotificationListenerService
 
         if (packageName == "com.google.android.apps.messaging" || packageName == "com.android.mms")
         {
-            var scope = App.ContainerScope;
-
-            var serviceProvider = scope.ServiceProvider;
+            var serviceProvider = App.ContainerScope.ServiceProvider;
             _analytics ??= serviceProvider.GetRequiredService<IAnalytics>();
             _phoneNumberStore ??= serviceProvider.GetRequiredService<IPhoneNumbersStore>();
             _preferencesStore ??= serviceProvider.GetRequiredService<IPreferenceStore>();
@@ -89,9 +87,7 @@ public class SmsNotificationListener : NotificationListenerService
 
         if (AlarmHelper.KnownDialerPackages.Any(pkg => sbn.PackageName.Contains(pkg)))
         {
-            var scope = App.ContainerScope;
-
-            var serviceProvider = scope.ServiceProvider;
+            var serviceProvider = App.ContainerScope.ServiceProvider;
             _analytics ??= serviceProvider.GetRequiredService<IAnalytics>();
             _preferencesStore ??= serviceProvider.GetRequiredService<IPreferenceStore>();
 
