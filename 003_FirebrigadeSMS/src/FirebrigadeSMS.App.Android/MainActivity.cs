@@ -56,7 +56,7 @@ public class MainActivity
         ApplicationScreens.EditIncidentCategory
     ];
 
-    private IServiceProvider scope = null!;
+    private IServiceProvider serviceProvider = null!;
     private IAnalytics analytics = null!;
     private IPreferenceStore preferenceStore = null!;
     private IIncidentCategoryService incidentCategoryService = null!;
@@ -128,15 +128,15 @@ public class MainActivity
                               | WindowManagerFlags.TranslucentStatus
                               | WindowManagerFlags.TranslucentNavigation);
 
-            scope = App.ContainerScope.ServiceProvider;
-            analytics = scope.GetRequiredService<IAnalytics>();
+            serviceProvider = App.ContainerScope.ServiceProvider;
+            analytics = serviceProvider.GetRequiredService<IAnalytics>();
 
-            preferenceStore = scope.GetRequiredService<IPreferenceStore>();
-            incidentCategoryService = scope.GetRequiredService<IIncidentCategoryService>();
-            appVersionControlService = scope.GetRequiredService<IAppVersionControlService>();
-            runtimeMetricsProvider = scope.GetRequiredService<IRuntimeMetricsProvider>();
-            _appNotificationManager = scope.GetRequiredService<INotificationManager>();
-            _activeAlarmService = scope.GetRequiredService<IActiveAlarmService>();
+            preferenceStore = serviceProvider.GetRequiredService<IPreferenceStore>();
+            incidentCategoryService = serviceProvider.GetRequiredService<IIncidentCategoryService>();
+            appVersionControlService = serviceProvider.GetRequiredService<IAppVersionControlService>();
+            runtimeMetricsProvider = serviceProvider.GetRequiredService<IRuntimeMetricsProvider>();
+            _appNotificationManager = serviceProvider.GetRequiredService<INotificationManager>();
+            _activeAlarmService = serviceProvider.GetRequiredService<IActiveAlarmService>();
 
             SupportFragmentManager.SetFragmentResultListener(
                 BaseUnitInfoPickerFragment.CompletionRequestKey,

@@ -59,13 +59,13 @@ public class SmsProcessingService : Service
         {
             await App.InitializationTask.ConfigureAwait(false);
 
-            var scope = App.ContainerScope?.ServiceProvider
+            var serviceProvider = App.ContainerScope?.ServiceProvider
                 ?? throw new InvalidOperationException("Application services are unavailable.");
-            analytics = scope.GetRequiredService<IAnalytics>();
-            var phoneNumberStore = scope.GetRequiredService<IPhoneNumbersStore>();
-            var preferenceStore = scope.GetRequiredService<IPreferenceStore>();
-            var deduplicationHelper = scope.GetRequiredService<IAlertDeduplicationHelper>();
-            var activeAlarmService = scope.GetRequiredService<IActiveAlarmService>();
+            analytics = serviceProvider.GetRequiredService<IAnalytics>();
+            var phoneNumberStore = serviceProvider.GetRequiredService<IPhoneNumbersStore>();
+            var preferenceStore = serviceProvider.GetRequiredService<IPreferenceStore>();
+            var deduplicationHelper = serviceProvider.GetRequiredService<IAlertDeduplicationHelper>();
+            var activeAlarmService = serviceProvider.GetRequiredService<IActiveAlarmService>();
 
             var validPhoneNumbers = phoneNumberStore.Get();
             if (!AlarmHelper.IsAlertNumber(preferenceStore, validPhoneNumbers, phoneNumber, message))
