@@ -99,15 +99,15 @@ namespace FirebrigadeSMS.App.Android
             {
                 _analytics.PublishInfo("Try to open alert activity from alternative receiver.", new { AlarmIniciator });
 
-                var activity = new Bundle();
-                activity.PutString("message", message);
-                activity.PutString("phone", phoneNumber);
-                activity.PutString("isNotificationStart", "false");
-                activity.PutLong("AlertRecordId", alertId);
-                var agIntent = new Intent(this.context, typeof(AlertActivity));
-                agIntent.PutExtras(activity);
-                agIntent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
-                context?.StartActivity(agIntent);
+                var alertExtras = new Bundle();
+                alertExtras.PutString("message", message);
+                alertExtras.PutString("phone", phoneNumber);
+                alertExtras.PutString("isNotificationStart", "false");
+                alertExtras.PutLong("AlertRecordId", alertId);
+                var alertIntent = new Intent(this.context, typeof(AlertActivity));
+                alertIntent.PutExtras(alertExtras);
+                alertIntent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+                context?.StartActivity(alertIntent);
             }
             catch (Exception ex)
             {
