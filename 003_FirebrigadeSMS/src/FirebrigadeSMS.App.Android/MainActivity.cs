@@ -173,7 +173,7 @@ public class MainActivity
             appToolbar.HideOverflowMenu();
             
             var drawer = this.FindRequiredViewById<DrawerLayout>(Resource.Id.drawer_layout);
-            appToolbar.NavigationClick += (o, a) =>
+            appToolbar.NavigationClick += (_, _) =>
             {
                 if (IsBackButtonOn())
                 {

@@ -51,7 +51,7 @@ namespace FirebrigadeSMS.App.Android
             _textDuration = this.FindRequiredViewById<TextView>(Resource.Id.text_duration_value);
 
 
-            _buttonStop.Click += (a, b) =>
+            _buttonStop.Click += (_, _) =>
             {
                 _buttonStop.Enabled = false;
                 try
@@ -65,7 +65,7 @@ namespace FirebrigadeSMS.App.Android
                 }
             };
 
-            _buttonClose.Click += (a, b) =>
+            _buttonClose.Click += (_, _) =>
             {
                 _buttonClose.Enabled = false;
                 try
