@@ -532,10 +532,10 @@ public class MainActivity
             var firstAppRun = preferenceStore
                 .GetValue("first_app_run", defVal: true);
 
-            var regardToSuppdressShowInfo = preferenceStore
+            var dontRemindAgain = preferenceStore
                 .GetValue("PrefsDontRemindAgainUnitDialog", defVal: false);
 
-            if ((!allowFirstAppRun && firstAppRun) || regardToSuppdressShowInfo)
+            if ((!allowFirstAppRun && firstAppRun) || dontRemindAgain)
                 return false;
             
             var clntUnitName = preferenceStore
