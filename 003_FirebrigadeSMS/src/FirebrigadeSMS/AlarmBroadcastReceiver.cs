@@ -32,7 +32,7 @@ public class AlarmBroadcastReceiver : BroadcastReceiver
             return;
         }
 
-        if ("firebrigade.ALARM_WAKEUP".Equals(intent.Action))
+        if (AlarmHelper.AppWakeUpIntent.Equals(intent.Action))
         {
             StartForegroundServiceSafe(context);
             if (analytics != null)

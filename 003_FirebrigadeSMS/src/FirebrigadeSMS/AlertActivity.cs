@@ -316,10 +316,10 @@ public class AlertActivity : Activity
             wakeLock = Guard.GetRequiredValueOfType<global::Android.OS.PowerManager.WakeLock>(wakeLockCandidate, nameof(wakeLockCandidate));
 
             // Stop playing alarm sound after the time set in preferences
-            int stopAlarmMinutes = preferenceStore.GetValue<int>("alarm_stop", 2);
+            int stopAlarmMinutes = preferenceStore.GetValue<int>("alarm_stop", AlarmHelper.DefaultAlarmStopTime);
             if (stopAlarmMinutes <= 0) // Fallback if getting the value goes sour
             {
-                stopAlarmMinutes = 2;
+                stopAlarmMinutes = AlarmHelper.DefaultAlarmStopTime;
             }
 
             var stopSoundMilliSeconds = (stopAlarmMinutes + 5) * 60L * 1000L;
@@ -640,7 +640,7 @@ public class AlertActivity : Activity
     {
         // Update distance
         var distanceToStation = preferenceStore.GetValue<float>("PrefsLastKnownDistanceFromBase", 0);
-        if (distanceToStation != 0 && distanceToStation != -1)
+        if (distanceToStation != 0 && distanceToStation != AlarmHelper.UknownDeviceDistance)
         {
             var distanceString = distanceToStation.ToString();
             tvAlertCurrentDistance.Text = GetString(Resource.String.alert_current_distance, distanceString);
@@ -656,7 +656,7 @@ public class AlertActivity : Activity
     {
         try
         {
-            var autoCloseMinutes = preferenceStore.GetValue<int>("PrefsAlertScreenAutoClose", 5);
+            var autoCloseMinutes = preferenceStore.GetValue<int>("PrefsAlertScreenAutoClose", AlarmHelper.DefaultAlarmScreenAutoCloseTime);
             if (autoCloseMinutes <= 0)
             {
                 analytics.PublishInfo("Auto close alert screen is undefined - default applied.", new { autoCloseMinutes });
