@@ -496,7 +496,7 @@ public class AlertActivity : Activity
             if (!string.IsNullOrEmpty(lastIdText) && long.TryParse(lastIdText, out var oldId) && oldId > 0 && oldId != newAlertId)
             {
                 var existing = await _messageBus.InvokeAsync<AlarmRecord?>(new GetAlarmByIdQuery(oldId));
-                if (existing != null && existing.Message.Contains("Alert call detected", StringComparison.InvariantCultureIgnoreCase))
+                if (existing != null && existing.Message.Contains(AlarmHelper.IncomingCallAlertMessage, StringComparison.InvariantCultureIgnoreCase))
                 {
                     await _messageBus.InvokeAsync(new RefreshCallAlertRecordCommand(oldId, newAlertId));
                 }
