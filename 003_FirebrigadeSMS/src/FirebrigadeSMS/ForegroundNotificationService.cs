@@ -105,7 +105,7 @@ public class ForegroundNotificationService : Service
             if (final == null) return;
 
             var nm = (NotificationManager)GetSystemService(Context.NotificationService);
-            nm?.Notify(72, final);
+            nm?.Notify(NotificationConstants.MainAppNotificationId, final);
         }
         catch (Exception ex)
         {

@@ -93,13 +93,13 @@ public class NotificationManagerService : INotificationManager
     {
         try
         {
-            if (IsNotificationVisible(1001))
+            if (IsNotificationVisible(NotificationConstants.AlertNotificationId))
             {
                 //Ak sa na screene zobrazuje fullscreen alert tak zrušme upozornovanie na neaktivnu polohu v notifikacnej oblasti
-                CloseAppNotification(1002);
+                CloseAppNotification(NotificationConstants.DistanceCheckNotificationId);
                 return;
             }
-            if (IsNotificationVisible(1002))
+            if (IsNotificationVisible(NotificationConstants.DistanceCheckNotificationId))
                 return;
 
             var manager = NotificationManagerCompat.From(_context);
@@ -125,7 +125,7 @@ public class NotificationManagerService : INotificationManager
                 .SetContentIntent(pendingIntent)
                 .SetDefaults(0);
 
-            manager.Notify(1002, builder.Build());
+            manager.Notify(NotificationConstants.DistanceCheckNotificationId, builder.Build());
         }
         catch (Exception ex)
         {
@@ -142,7 +142,7 @@ public class NotificationManagerService : INotificationManager
             _analytics.PublishUnexpectedNull(() => notificationManager);
             return;
         }
-        notificationManager.Notify(72, GetAppNotification());
+        notificationManager.Notify(NotificationConstants.MainAppNotificationId, GetAppNotification());
     }
 
     public void RefreshAppNotification()
@@ -158,7 +158,7 @@ public class NotificationManagerService : INotificationManager
             _analytics.PublishUnexpectedNull(() => notificationManager);
             return;
         }
-        notificationManager.Notify(73, GetAppAvailableUpdateNotification());
+        notificationManager.Notify(NotificationConstants.AvailableUpdateNotificationId, GetAppAvailableUpdateNotification());
     }
     
     public void CloseAppNotification(int notificationId)
@@ -215,7 +215,7 @@ public class NotificationManagerService : INotificationManager
                 _activeAlertNotificationId = alertId;
             }
 
-            if (IsNotificationVisible(1001) && !isNewHighest)
+            if (IsNotificationVisible(NotificationConstants.AlertNotificationId) && !isNewHighest)
             {
                 return;
             }
@@ -243,7 +243,7 @@ public class NotificationManagerService : INotificationManager
                 return;
             }
 
-            notificationManager.Cancel(1001);
+            notificationManager.Cancel(NotificationConstants.AlertNotificationId);
         }
     }
 
@@ -297,7 +297,7 @@ public class NotificationManagerService : INotificationManager
 
             builder.SetDefaults(NotificationCompat.DefaultAll);
 
-            notificationManager.Notify(1001, builder.Build());
+            notificationManager.Notify(NotificationConstants.AlertNotificationId, builder.Build());
         }
         catch (Exception ex)
         {
