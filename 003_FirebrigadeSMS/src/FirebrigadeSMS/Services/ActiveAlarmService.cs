@@ -2,7 +2,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Telephony;
-using Android.TV;
 using Android.Telecom;
 using Android.Telephony;
 using Android.Telephony.Data;

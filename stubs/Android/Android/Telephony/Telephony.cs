@@ -48,8 +48,3 @@ namespace Android.Telecom
 {
     public partial class TelecomManager : Java.Lang.Object { }
 }
-
-namespace Android.TV
-{
-    public static partial class TvStandIn { }
-}
