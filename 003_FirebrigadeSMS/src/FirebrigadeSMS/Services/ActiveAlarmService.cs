@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Telephony;
 using Android.Telecom;
-using Android.Telephony;
 using Android.Telephony.Data;
 using Firebrigade.Contracts.Attributes;
 using Firebrigade.Core.Commands;
