@@ -12,11 +12,11 @@ public static class WakeUpSchedulerHelper
 {
     public static void ScheduleNextWakeUp(Context context, IAnalytics? analytics = null, int? customIntervalInMinutes = null)
     {
-        long intervalMs = (customIntervalInMinutes ?? 20) * 60 * 1000;
+        long intervalMs = (customIntervalInMinutes ?? AlarmHelper.DefaultAppWakeUpTimeInMinutes) * 60 * 1000;
         long nextWakeTime = SystemClock.ElapsedRealtime() + intervalMs;
 
         var intent = new Intent(context, typeof(AlarmBroadcastReceiver));
-        intent.SetAction("firebrigade.ALARM_WAKEUP");
+        intent.SetAction(AlarmHelper.AppWakeUpIntent);
         PendingIntentFlags flags = (int)Build.VERSION.SdkInt >= AndroidConstants.ApiAndroid12
             ? PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent
             : PendingIntentFlags.UpdateCurrent;
