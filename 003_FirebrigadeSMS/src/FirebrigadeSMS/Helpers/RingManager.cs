@@ -86,7 +86,7 @@ public class RingManager : IRingManager
     private void PlayAlarmSound()
     {
         long alarmId = _preferenceStore.GetSavedAlarm();
-        if (alarmId < 7)
+        if (alarmId < AlarmHelper.NumberOfDefaultAlarmSong)
         {
             int alarmResId;
             switch ((AppAlarmSound)alarmId)
@@ -120,7 +120,7 @@ public class RingManager : IRingManager
         }
         else
         {
-            var alarmEntry = _alarmFilesStore.Get(alarmId - 7);
+            var alarmEntry = _alarmFilesStore.Get(alarmId - AlarmHelper.NumberOfDefaultAlarmSong);
             Android.Net.Uri? uri = alarmEntry != null
                 ? Android.Net.Uri.Parse(alarmEntry.FilePath)
                 : Android.Net.Uri.Parse($"android.resource://{_context.PackageName}/{Resource.Raw.general_rotating_siren}");
