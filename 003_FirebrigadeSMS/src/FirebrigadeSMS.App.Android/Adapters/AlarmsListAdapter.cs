@@ -98,7 +98,7 @@ public class AlarmsListAdapter : BaseAdapter
     /// <returns></returns>
     public override View GetView(int position, View convertView, ViewGroup parent)
     {
-        bool recycled = convertView == null;
+        bool isNew = convertView == null;
         View view = convertView ?? Guard.GetRequiredValueOfType<View>(this.inflater.Inflate(Resource.Layout.alarm_record_row, null));
 
         //we collect the data of the clickcount in this specific row position
@@ -173,7 +173,7 @@ public class AlarmsListAdapter : BaseAdapter
         //listen for clicks on the delete records button - only do this once on creation
         // We only add `Click` once during initial creation, in an effort to mirror
         // https://download.microsoft.com/download/1/6/9/169a8f78-0279-4bb3-a967-fdce6dc5596c/Xamarin.Android_Performance.pdf
-        if (recycled)
+        if (isNew)
         {
             deleteButton.Click += (v, a) =>
             {
