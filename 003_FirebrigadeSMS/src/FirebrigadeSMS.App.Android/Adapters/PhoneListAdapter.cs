@@ -52,15 +52,15 @@ public class PhoneListAdapter : BaseAdapter
             return;
         }
 
-        var oldValues = new List<PhoneNumber>();
+        var allPhoneNumbers = new List<PhoneNumber>();
 
         for (int i = 0; i < offset && i < data.Count; i++)
         {
-            oldValues.Add(data[i]);
+            allPhoneNumbers.Add(data[i]);
         }
 
-        oldValues.AddRange(items);
-        data = oldValues;
+        allPhoneNumbers.AddRange(items);
+        data = allPhoneNumbers;
     }
 
     public override View GetView(int position, View? convertView, ViewGroup? parent)
@@ -137,11 +137,11 @@ public class PhoneListAdapter : BaseAdapter
 
             rowView.Click += (v, a) =>
             {
-                var p =
+                var clickedPosition =
                     (int)v
                     .GetRequiredValueOfType<View>("v")
                     .Tag!;
-                var phone = data[p]!;
+                var phone = data[clickedPosition]!;
                 
                 _onClick?.Invoke(phone);
             };
@@ -152,10 +152,10 @@ public class PhoneListAdapter : BaseAdapter
 
     private void DeletePhoneNumber(object? v)
     {
-        var p = (int)v.GetRequiredValueOfType<View>("v").Tag!;
-        var phone = data[p]!;
+        var position = (int)v.GetRequiredValueOfType<View>("v").Tag!;
+        var phone = data[position]!;
         _storePhoneNumber.Delete(phone);
-        data.RemoveAt(p);
+        data.RemoveAt(position);
         NotifyDataSetChanged();
     }
 }
