@@ -28,12 +28,12 @@ public class FadeTimer
 
                     if (_elapsed >= _mFadeOutTime && _elapsed < _mFadeOutTime + _mFadingDuration)
                     {
-                        var x = _mFadeOutTime;
-                        var y = _mFadeOutTime + _mFadingDuration;
-                        var x2 = _elapsed;
-                        var y2 = 255;
-                        var y1 = 0;
-                        var alpha = y2 + ((x2 - x) * y1 - (x2 - x) * y2) / (y - x);
+                        var fadeStart = _mFadeOutTime;
+                        var fadeEnd = _mFadeOutTime + _mFadingDuration;
+                        var elapsed = _elapsed;
+                        var startAlpha = 255;
+                        var endAlpha = 0;
+                        var alpha = startAlpha + ((elapsed - fadeStart) * endAlpha - (elapsed - fadeStart) * startAlpha) / (fadeEnd - fadeStart);
                         SetAlpha(alpha);
                     }
                     else if (_elapsed >= _mFadeOutTime + _mFadingDuration)
