@@ -74,8 +74,8 @@ public class FixedTabsView : LinearLayout, AndroidX.ViewPager.Widget.ViewPager.I
             return;
         }
 
-        var pager = Guard.GetRequiredValueOfType(mPager.Adapter);
-        var count = pager.Count;
+        var pagerAdapter = Guard.GetRequiredValueOfType(mPager.Adapter);
+        var count = pagerAdapter.Count;
         for (int i = 0; i < count; i++)
         {
             var view = mAdapter.GetView(i);
