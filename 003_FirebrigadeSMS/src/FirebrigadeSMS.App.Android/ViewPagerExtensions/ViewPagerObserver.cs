@@ -1,7 +1,7 @@
 using AndroidX.ViewPager2.Widget;
 using System.Runtime.Versioning;
 
-namespace FirebrigadeSMS.App.Android.viewPagerExtensions;
+namespace FirebrigadeSMS.App.Android.ViewPagerExtensions;
 
 [SupportedOSPlatform("android28.0")]
 public class ViewPagerObserver : ViewPager2.OnPageChangeCallback

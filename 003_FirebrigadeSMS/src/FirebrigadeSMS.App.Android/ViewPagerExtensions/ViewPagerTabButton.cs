@@ -7,7 +7,7 @@ using Firebrigade.Core.Helpers;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 
-namespace FirebrigadeSMS.App.Android.viewPagerExtensions;
+namespace FirebrigadeSMS.App.Android.ViewPagerExtensions;
 
 [SupportedOSPlatform("android28.0")]
 public class ViewPagerTabButton : Button
