@@ -435,7 +435,7 @@ public class ActiveAlarmService : IActiveAlarmService
                 stopAction = null;
             }
 
-            var autoStoptMinutes = _preferenceStore.GetValue<int>("alarm_stop", 2);
+            var autoStoptMinutes = _preferenceStore.GetValue<int>("alarm_stop", AlarmHelper.DefaultAlarmStopTime);
 
             // It should never happen, but we want to be safe
             if (autoStoptMinutes <= 0)
@@ -534,7 +534,7 @@ public class ActiveAlarmService : IActiveAlarmService
     {
         _analytics.PublishInfo("Try to use distance filter for alarm.");
 
-        int maxDistance = _preferenceStore.GetValue<int>("PrefsAlertMaxDirection", 15);
+        int maxDistance = _preferenceStore.GetValue<int>("PrefsAlertMaxDirection", AlarmHelper.DefaultAlarmMaxDirection);
 
         if (maxDistance < 0)
         {
